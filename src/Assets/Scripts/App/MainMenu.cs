@@ -178,7 +178,7 @@ public class MainMenu : MonoBehaviour {
         //Disable Game Center and Facebook
         buttonGameCenter = welcomeScreen.FindChild("SocialGraphNode").FindChild("ButtonGameCenter").gameObject.GetComponent<Switch>();
         buttonGameCenter.Init();
-        buttonGameCenter.isOn = OBRAVOGameCenterManager.inst.IsPlayerAuthenticated();
+        buttonGameCenter.isOn = PPLGameCenterManager.inst.IsPlayerAuthenticated();
         GameObject hideGameCenter = welcomeScreen.FindChild("SocialGraphNode").FindChild("ButtonGameCenter").gameObject;
         hideGameCenter.active = false;
         buttonGameCenter.enabled = false;
@@ -1688,11 +1688,11 @@ public class MainMenu : MonoBehaviour {
 			}
             if (buttonGameCenter.ProcessInput(pressed, hold, released, screenToRay)) {
 			
-				if (OBRAVOGameCenterManager.inst.IsPlayerAuthenticated()) {
+				if (PPLGameCenterManager.inst.IsPlayerAuthenticated()) {
 					GameCenterBinding.showAchievements();
 					buttonGameCenter.isOn = true;
 				} else {
-					OBRAVOGameCenterManager.inst.Init();
+					PPLGameCenterManager.inst.Init();
 					buttonGameCenter.isOn = false;
                 }
                 itemClicked = true;

@@ -1,0 +1,7 @@
+public enum CLICK_STATE {
+	UP, DOWN, DISABLED
+}
+
+public enum SWITCH_STATE {
+	ON, OFF
+}
