@@ -5,7 +5,6 @@ using UnityEngine;
 using Xunit;
 
 // The rules the data layer rests on: XML persistence, version order, transition parsing and easing, board formats.
-[Collection("Engine")]
 public class RulesTests : IDisposable
 {
 	readonly string user = Path.Combine(Path.GetTempPath(), "lostcubes-rules-" + Guid.NewGuid().ToString("N"));

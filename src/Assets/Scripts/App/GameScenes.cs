@@ -1,0 +1,104 @@
+using UnityEngine;
+
+// The Unity scenes as code: each method creates a scene's root objects with the game's classes and sets their
+// inspector fields (prefabs from Resources), activating each object once its fields are set, in an order where every
+// Awake finds what it uses. "Loader" is the boot scene; Loader.Start loads "GameScene" additively.
+public class GameScenes {
+    public static void Register() {
+        Player.RegisterScene("Loader", LoaderScene);
+        Player.RegisterScene("GameScene", GameScene);
+    }
+
+    public static void LoaderScene() {
+        GameObject camera = NewObject("LoaderCamera", new Vector3(0, 0, -10));
+        camera.AddComponent<Camera>();
+        tk2dCamera loaderCamera = camera.AddComponent<tk2dCamera>();
+        camera.SetActive(true);
+
+        GameObject versionControl = NewObject("VersionControl", Vector3.zero);
+        versionControl.AddComponent<VersionControl>();
+        versionControl.SetActive(true);
+
+        GameObject background = NewObject("LoaderBackground", new Vector3(320, 568, 10));
+        background.AddComponent<tk2dSprite>();
+        background.SetActive(true);
+
+        GameObject loaderObject = NewObject("Loader", Vector3.zero);
+        Loader loader = loaderObject.AddComponent<Loader>();
+        loader.background = background.transform;
+        loader.loaderCamera = loaderCamera;
+        loaderObject.SetActive(true);
+    }
+
+    public static void GameScene() {
+        GameObject cameraObject = NewObject("Main Camera", new Vector3(0, 0, -10));
+        cameraObject.AddComponent<Camera>();
+        tk2dCamera camera = cameraObject.AddComponent<tk2dCamera>();
+        cameraObject.SetActive(true);
+
+        NewObject("AssetBundleManager", Vector3.zero).AddComponent<AssetBundleManager>().gameObject.SetActive(true);
+
+        AudioManager audio = NewObject("AudioManager", Vector3.zero).AddComponent<AudioManager>();
+        audio.cubeSfx = Clips(System.Enum.GetValues(typeof(CUBE_SFX)).Length);
+        audio.bgm = Clips(System.Enum.GetValues(typeof(BGM)).Length);
+        audio.sfx = Clips(System.Enum.GetValues(typeof(SFX)).Length);
+        audio.gameObject.SetActive(true);
+
+        Background background = NewObject("Background", Vector3.zero).AddComponent<Background>();
+        background.mainMenuPrefab = Prefab("MainMenu");
+        background.gameObject.SetActive(true);
+
+        NewObject("GUIManager", Vector3.zero).AddComponent<GUIManager>().gameObject.SetActive(true);
+        NewObject("PopupManager", Vector3.zero).AddComponent<PopupManager>().gameObject.SetActive(true);
+        NewObject("ComicManager", Vector3.zero).AddComponent<ComicManager>().gameObject.SetActive(true);
+        NewObject("BoardManager", Vector3.zero).AddComponent<BoardManager>().gameObject.SetActive(true);
+
+        GameObject drawIndicator = NewObject("DrawIndicator", Vector3.zero);
+        drawIndicator.AddComponent<tk2dSprite>();
+        drawIndicator.AddComponent<DrawIndicator>();
+        drawIndicator.SetActive(true);
+
+        GameObject game = NewObject("Game", Vector3.zero);
+        AddChild(game, "TilePool").AddComponent<SpawnPool>();
+        AddChild(game, "TileManager").AddComponent<TileManager>();
+        AddChild(game, "CubeManager").AddComponent<CubeManager>();
+        AddChild(game, "PathManager").AddComponent<PathManager>();
+        AddChild(game, "PathUnderlayManager").AddComponent<PathUnderlayManager>();
+        game.SetActive(true);
+
+        GameObject mainObject = NewObject("Main", Vector3.zero);
+        Main main = mainObject.AddComponent<Main>();
+        main.camera = camera;
+        main.bgmAudioSource = mainObject.AddComponent<AudioSource>();
+        main.guiAudioSource = new AudioSource[4];
+        for (int i = 0; i < main.guiAudioSource.Length; i++)
+            main.guiAudioSource[i] = mainObject.AddComponent<AudioSource>();
+        mainObject.SetActive(true);
+    }
+
+    static GameObject NewObject(string name, Vector3 position) {
+        GameObject go = new GameObject(name);
+        go.SetActive(false);
+        go.transform.position = position;
+        return go;
+    }
+
+    static GameObject AddChild(GameObject parent, string name) {
+        GameObject go = new GameObject(name);
+        go.transform.parent = parent.transform;
+        return go;
+    }
+
+    static Transform Prefab(string path) {
+        GameObject prefab = (GameObject)Resources.Load(path);
+        return prefab != null ? prefab.transform : null;
+    }
+
+    // blank placeholder clips: there is no sound
+    static AudioClip[] Clips(int count) {
+        AudioClip[] clips = new AudioClip[count];
+        for (int i = 0; i < count; i++)
+            clips[i] = new AudioClip();
+        return clips;
+    }
+}

@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.Linq;
+using LostCubes.Host;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>A game started as the host starts it, in a temporary user folder, driven frame by frame.</summary>
+public sealed class Game : IDisposable
+{
+	public readonly string user;
+	public HostSession session;
+
+	public Game(string user = null)
+	{
+		this.user = user ?? Path.Combine(Path.GetTempPath(), "lostcubes-" + Guid.NewGuid().ToString("N"));
+		Start();
+	}
+
+	// the start waits on the content check, which may take its full timeout when frames run faster than real time
+	void Start()
+	{
+		session = new HostSession(user, false);
+		for (int i = 0; i < 30 * 30 && (Main.inst == null || Main.inst.gameState != Main.GS_MENU_WELCOME); i++)
+			session.Frame();
+		session.Wait(1);
+	}
+
+	/// <summary>Quits and starts the game again on the same user folder.</summary>
+	public void Restart()
+	{
+		Start();
+	}
+
+	public static Main main { get { return Main.inst; } }
+
+	/// <summary>Taps the centre of the active object of that name with a collider, as `show` reports it.</summary>
+	public void Tap(string name)
+	{
+		GameObject go = Player.Objects.Last(o => o.activeInHierarchy && o.name == name && o.collider != null);
+		Vector3 p = go.collider.bounds.center - HostSession.CameraPosition;
+		session.Touch(p.x, p.y);
+	}
+
+	public void Dispose()
+	{
+		Player.Reset();
+		if (Directory.Exists(user)) Directory.Delete(user, true);
+	}
+}
