@@ -89,13 +89,12 @@ public class LineSegment
             allPoints = new List<Point>();
             Point start = Start;
             allPoints.Add(start);
-            do
+            while (start != End)
             {
                 start.X += (int)Direction.HorizontalDirection;
                 start.Y += (int)Direction.VerticalDirection;
                 allPoints.Add(start);
             }
-            while (start != End);
 
             return allPoints;
         }
