@@ -89,8 +89,10 @@ namespace LostCubes.Host
 				if (c != null && c.enabled)
 				{
 					Bounds b = c.bounds;
-					sb.AppendLine(string.Format(ci, "collider {0} center {1:0} {2:0} size {3:0} {4:0}", go.name,
-						b.center.x - cam.x, b.center.y - cam.y, b.size.x, b.size.y));
+					tk2dAnimatedSprite anim = go.GetComponent<tk2dAnimatedSprite>();
+					string clip = anim != null && anim.CurrentClip != null ? " clip " + anim.CurrentClip.name : "";
+					sb.AppendLine(string.Format(ci, "collider {0} center {1:0} {2:0} size {3:0} {4:0}{5}", go.name,
+						b.center.x - cam.x, b.center.y - cam.y, b.size.x, b.size.y, clip));
 				}
 				tk2dTextMesh text = go.GetComponent<tk2dTextMesh>();
 				if (text != null && text.color.a > 0 && (go.renderer == null || go.renderer.enabled) && text.text != "")

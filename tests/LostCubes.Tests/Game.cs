@@ -42,7 +42,32 @@ public sealed class Game : IDisposable
 		GameObject go = Player.Objects.Last(o => o.activeInHierarchy && o.name == name && o.collider != null);
 		Vector3 p = go.collider.bounds.center - HostSession.CameraPosition;
 		session.Touch(p.x, p.y);
+		session.Wait(2);
 	}
+
+	public void TapAt(float x, float y)
+	{
+		session.Touch(x, y);
+		session.Wait(2);
+	}
+
+	public GameObject Find(string name)
+	{
+		return Player.Objects.LastOrDefault(o => o.activeInHierarchy && o.name == name);
+	}
+
+	public string Clip(string name)
+	{
+		tk2dSpriteAnimationClip clip = Find(name).GetComponent<tk2dAnimatedSprite>().CurrentClip;
+		return clip == null ? null : clip.name;
+	}
+
+	public int Count(string name)
+	{
+		return Player.Objects.Count(o => o.activeInHierarchy && o.name == name);
+	}
+
+	public void Wait(float seconds) { session.Wait(seconds); }
 
 	public void Dispose()
 	{

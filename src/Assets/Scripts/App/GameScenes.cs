@@ -46,10 +46,26 @@ public class GameScenes {
 
         Background background = NewObject("Background", Vector3.zero).AddComponent<Background>();
         background.mainMenuPrefab = Prefab("MainMenu");
+        background.backButtonPrefab = Prefab("BackButton");
+        background.storyModeWorldTextPrefab = Prefab("StoryWorldText");
+        background.storyModeLevelTextPrefab = Prefab("StoryLevelText");
+        background.speedModeTextPrefab = Prefab("SpeedText");
+        Transform planets = Prefab("PlanetPositions");
+        background.planetsPrefab = new Transform[planets.childCount];
+        for (int i = 0; i < planets.childCount; i++)
+            background.planetsPrefab[i] = planets.GetChild(i);
+        background.pageButtonPrefab = Prefab("PageButton");
+        background.levelButtonPrefab = Prefab("LevelButton");
+        background.levelButtonGoldAnim = Prefab("LevelButtonGoldAnim");
+        background.levelButtonSilverAnim = Prefab("LevelButtonSilverAnim");
+        background.levelButtonBronzeAnim = Prefab("LevelButtonBronzeAnim");
         background.gameObject.SetActive(true);
 
         NewObject("GUIManager", Vector3.zero).AddComponent<GUIManager>().gameObject.SetActive(true);
-        NewObject("PopupManager", Vector3.zero).AddComponent<PopupManager>().gameObject.SetActive(true);
+        PopupManager popups = NewObject("PopupManager", Vector3.zero).AddComponent<PopupManager>();
+        popups.screenBlockPrefab = Prefab("ScreenBlock");
+        popups.miniLoaderPrefab = Prefab("MiniLoader");
+        popups.gameObject.SetActive(true);
         NewObject("ComicManager", Vector3.zero).AddComponent<ComicManager>().gameObject.SetActive(true);
         NewObject("BoardManager", Vector3.zero).AddComponent<BoardManager>().gameObject.SetActive(true);
 

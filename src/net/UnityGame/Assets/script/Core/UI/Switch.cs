@@ -5,6 +5,8 @@ public class Switch : Button {
     }
 
     public override void Init() {
+        if (this.initialized)
+            return ;
         base.Init();
         this.switchState = SWITCH_STATE.ON;
     }
