@@ -54,10 +54,8 @@ namespace LostCubes.Host
 		public void Drag(IList<Vector2> points)
 		{
 			for (int i = 0; i < points.Count; i++)
-			{
-				TouchPhase phase = i == 0 ? TouchPhase.Began : i == points.Count - 1 ? TouchPhase.Ended : TouchPhase.Moved;
-				Frame(new[] { new Touch(phase, points[i]) });
-			}
+				Frame(new[] { new Touch(i == 0 ? TouchPhase.Began : TouchPhase.Moved, points[i]) });
+			Frame(new[] { new Touch(TouchPhase.Ended, points[points.Count - 1]) });
 		}
 
 		public void Back()
@@ -90,9 +88,14 @@ namespace LostCubes.Host
 				{
 					Bounds b = c.bounds;
 					tk2dAnimatedSprite anim = go.GetComponent<tk2dAnimatedSprite>();
-					string clip = anim != null && anim.CurrentClip != null ? " clip " + anim.CurrentClip.name : "";
+					string clip = anim != null && anim.CurrentClip != null ? " clip " + (anim.anim != null ? anim.anim.name + ":" : "") + anim.CurrentClip.name : "";
 					sb.AppendLine(string.Format(ci, "collider {0} center {1:0} {2:0} size {3:0} {4:0}{5}", go.name,
 						b.center.x - cam.x, b.center.y - cam.y, b.size.x, b.size.y, clip));
+				}
+				else if (go.GetComponent<tk2dAnimatedSprite>() != null && go.GetComponent<tk2dAnimatedSprite>().CurrentClip != null)
+				{
+					Vector3 p = go.transform.position - cam;
+					sb.AppendLine(string.Format(ci, "sprite {0} center {1:0} {2:0} clip {3}", go.name, p.x, p.y, go.GetComponent<tk2dAnimatedSprite>().CurrentClip.name));
 				}
 				tk2dTextMesh text = go.GetComponent<tk2dTextMesh>();
 				if (text != null && text.color.a > 0 && (go.renderer == null || go.renderer.enabled) && text.text != "")

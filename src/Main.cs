@@ -1311,7 +1311,6 @@ public class Main : MonoBehaviour
 		if (IsGameState(GS_MENU_WORLD)) 
 		{
 			//	Back to world menu
-			gameState 											|= GS_SPEED_MASK;
 			
 				Utils.LogWarning("Main:GotoMenu ");
 			float aRandomChance									= UnityEngine.Random.Range(0f, 1f);

@@ -75,6 +75,7 @@ public sealed class SpawnPool : MonoBehaviour
 		inst.rotation = rot;
 		inst.gameObject.SetActive(true);
 		spawned.Add(new KeyValuePair<Transform, Transform>(prefab, inst));
+		Player.Broadcast(inst, "OnSpawned");
 		return inst;
 	}
 

@@ -70,6 +70,7 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			Component c = (Component)Activator.CreateInstance(type, true);
+			Player.InitSerializedFields(c);
 			c.Attach(this);
 			components.Add(c);
 			if (!isPrefab && activeInHierarchy) Player.Awake(c);

@@ -123,6 +123,13 @@ namespace UnityEngine
 			co.waitUntil = y is WaitForSeconds ? Time.time + ((WaitForSeconds)y).seconds : Time.time + 1e-4f;
 		}
 
+		/// <summary>For the pool stand-in: sends a message to every component of a hierarchy, as BroadcastMessage.</summary>
+		public static void Broadcast(Transform root, string method)
+		{
+			foreach (Component c in root.gameObject.components.ToList()) Call(c, method);
+			foreach (Transform child in root.children.ToList()) Broadcast(child, method);
+		}
+
 		internal static object Call(Component target, string method, params object[] args)
 		{
 			for (Type t = target.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
@@ -207,6 +214,18 @@ namespace UnityEngine
 				childCopy.transform.SetParentRaw(go.transform);
 			}
 			return go;
+		}
+
+		// as Unity's serializer leaves them: a public string, array or list field is never null
+		internal static void InitSerializedFields(Component c)
+		{
+			foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+			{
+				if (f.IsInitOnly || f.IsNotSerialized || f.GetValue(c) != null) continue;
+				if (f.FieldType == typeof(string)) f.SetValue(c, "");
+				else if (f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+				else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(f.FieldType));
+			}
 		}
 
 		static void CopyFields(Object src, Object dst, Dictionary<Object, Object> map)

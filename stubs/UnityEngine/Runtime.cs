@@ -232,9 +232,12 @@ namespace UnityEngine
 		public AudioClip clip { get; set; }
 		public bool loop { get; set; }
 		public float volume { get; set; } = 1;
-		public bool isPlaying { get; private set; }
-		public void Play() { isPlaying = clip != null; }
-		public void Stop() { isPlaying = false; }
+		// a placeholder clip is silent and lasts half a second, unless it loops
+		bool playing;
+		float end;
+		public bool isPlaying { get { return playing && (loop || Time.time < end); } }
+		public void Play() { playing = clip != null; end = Time.time + 0.5f; }
+		public void Stop() { playing = false; }
 	}
 
 	public sealed class AudioListener : Behaviour

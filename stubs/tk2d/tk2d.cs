@@ -1,5 +1,6 @@
 // Stand-in for 2D Toolkit 1.x (a renderer): sprites, animated sprites, text meshes and the pixel camera keep their
 // state only. An animated sprite's clips are names (its own "clips", or its "anim" library's); nothing is drawn.
+// A played clip lasts CLIP_TIME seconds and then raises the sprite's animation event, as a clip's last frame does.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -35,7 +36,9 @@ public class tk2dAnimatedSprite : tk2dSprite
 	public AnimationEventDelegate animationEventDelegate;
 	public string[] clips = new string[0];
 	public int clipId;
+	public const float CLIP_TIME = 0.5f;
 	int current = -1;
+	float playing = -1;
 
 	string[] Library { get { return anim != null ? anim.clips : clips; } }
 
@@ -47,8 +50,15 @@ public class tk2dAnimatedSprite : tk2dSprite
 	public int GetClipIdByName(string name) { return System.Array.IndexOf(Library, name); }
 	public void Play() { Play(clipId); }
 	public void Play(string name) { Play(GetClipIdByName(name)); }
-	public void Play(int id) { current = id; }
-	public void Stop() { current = -1; }
+	public void Play(int id) { current = id; playing = CLIP_TIME; }
+	public void Stop() { current = -1; playing = -1; }
+
+	void Update()
+	{
+		if (playing < 0 || (playing -= Time.deltaTime) >= 0) return;
+		if (animationEventDelegate != null && CurrentClip != null)
+			animationEventDelegate(this, CurrentClip, new tk2dSpriteAnimationFrame(), 0);
+	}
 }
 
 public class tk2dTextMesh : MonoBehaviour

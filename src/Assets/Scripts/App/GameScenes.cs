@@ -45,6 +45,11 @@ public class GameScenes {
         audio.gameObject.SetActive(true);
 
         Background background = NewObject("Background", Vector3.zero).AddComponent<Background>();
+        background.topPanePrefab = Prefab("TopPane");
+        background.bottomPanePrefab = Prefab("BottomPane");
+        background.boardMaskPrefab = Prefab("BoardMask");
+        background.transitionMaskPrefab = Prefab("TransitionMask");
+        background.transitionFillerPrefab = Prefab("TransitionFiller");
         background.mainMenuPrefab = Prefab("MainMenu");
         background.backButtonPrefab = Prefab("BackButton");
         background.storyModeWorldTextPrefab = Prefab("StoryWorldText");
@@ -61,7 +66,9 @@ public class GameScenes {
         background.levelButtonBronzeAnim = Prefab("LevelButtonBronzeAnim");
         background.gameObject.SetActive(true);
 
-        NewObject("GUIManager", Vector3.zero).AddComponent<GUIManager>().gameObject.SetActive(true);
+        GUIManager gui = NewObject("GUIManager", Vector3.zero).AddComponent<GUIManager>();
+        gui.storyModeGUIPrefab = Prefab("StoryGUI");
+        gui.gameObject.SetActive(true);
         PopupManager popups = NewObject("PopupManager", Vector3.zero).AddComponent<PopupManager>();
         popups.screenBlockPrefab = Prefab("ScreenBlock");
         popups.miniLoaderPrefab = Prefab("MiniLoader");
@@ -75,11 +82,13 @@ public class GameScenes {
         drawIndicator.SetActive(true);
 
         GameObject game = NewObject("Game", Vector3.zero);
-        AddChild(game, "TilePool").AddComponent<SpawnPool>();
-        AddChild(game, "TileManager").AddComponent<TileManager>();
-        AddChild(game, "CubeManager").AddComponent<CubeManager>();
-        AddChild(game, "PathManager").AddComponent<PathManager>();
-        AddChild(game, "PathUnderlayManager").AddComponent<PathUnderlayManager>();
+        AddChild(game, "TilePool").AddComponent<SpawnPool>().prefabs = new Transform[] { Prefab("Tile") };
+        AddChild(game, "TileManager").AddComponent<TileManager>().gridSize = 4;
+        CubeManager cubes = AddChild(game, "CubeManager").AddComponent<CubeManager>();
+        cubes.cubePrefabs = Prefabs("Cube", (int)ELEMENT.NUM_ELEMENT);
+        cubes.fxPrefab = Prefab("CubeFx");
+        AddChild(game, "PathManager").AddComponent<PathManager>().pathPrefabs = Prefabs("Path", (int)ELEMENT.NUM_ELEMENT);
+        AddChild(game, "PathUnderlayManager").AddComponent<PathUnderlayManager>().pathUnderlayPrefab = Prefab("PathUnderlay");
         game.SetActive(true);
 
         GameObject mainObject = NewObject("Main", Vector3.zero);
@@ -89,6 +98,8 @@ public class GameScenes {
         main.guiAudioSource = new AudioSource[4];
         for (int i = 0; i < main.guiAudioSource.Length; i++)
             main.guiAudioSource[i] = mainObject.AddComponent<AudioSource>();
+        main.TutorialHilight1 = new Transform[] { Prefab("TutorialHilight1") };
+        main.TutorialHilight2 = Prefab("TutorialHilight2");
         mainObject.SetActive(true);
     }
 
@@ -108,6 +119,14 @@ public class GameScenes {
     static Transform Prefab(string path) {
         GameObject prefab = (GameObject)Resources.Load(path);
         return prefab != null ? prefab.transform : null;
+    }
+
+    // the same view in every slot, as for the cubes' and paths' colours
+    static Transform[] Prefabs(string path, int count) {
+        Transform[] prefabs = new Transform[count];
+        for (int i = 0; i < count; i++)
+            prefabs[i] = Prefab(path);
+        return prefabs;
     }
 
     // blank placeholder clips: there is no sound
