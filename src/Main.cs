@@ -584,6 +584,7 @@ public class Main : MonoBehaviour
 			else if (hintProcessing) 
 			{
 				StopHintFx();
+				return false;
 			}
 		} 
 		else if (hintProcessing && inputPosition != crrntHintInput) 

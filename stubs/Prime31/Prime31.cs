@@ -10,7 +10,7 @@ namespace Prime31
 {
 	public static class Utils
 	{
-		public static void logObject(object obj) { Debug.Log("Prime31: " + obj); }
+		public static void logObject(object obj) { Debug.Log(Newtonsoft.Json.JsonConvert.SerializeObject(obj)); }
 	}
 }
 
@@ -27,7 +27,6 @@ public class GoogleSkuInfo
 	public string productId { get; set; }
 	public string title { get; set; }
 	public string description { get; set; }
-	public string price { get; set; }
 }
 
 public static class GoogleIABManager
@@ -58,7 +57,7 @@ public static class GoogleIAB
 	{
 		Debug.Log("GoogleIAB.queryInventory " + string.Join(",", skus));
 		List<GoogleSkuInfo> list = new List<GoogleSkuInfo>();
-		foreach (string sku in skus) list.Add(new GoogleSkuInfo { productId = sku, title = sku, description = sku, price = "$0.99" });
+		foreach (string sku in skus) list.Add(new GoogleSkuInfo { productId = sku, title = sku, description = sku });
 		Player.Later(() => GoogleIABManager.RaiseInventory(list));
 	}
 

@@ -72,6 +72,11 @@ public class GameScenes {
         PopupManager popups = NewObject("PopupManager", Vector3.zero).AddComponent<PopupManager>();
         popups.screenBlockPrefab = Prefab("ScreenBlock");
         popups.miniLoaderPrefab = Prefab("MiniLoader");
+        popups.purchaseAnimDefault = Prefab("PurchaseAnimDefault");
+        popups.purchaseAnimSales = Prefab("PurchaseAnimSales");
+        popups.purchaseAnimAd = Prefab("PurchaseAnimAd");
+        popups.purchaseAnimAdSales = Prefab("PurchaseAnimAdSales");
+        popups.purchaseAnimFreeOff = Prefab("PurchaseAnimFreeOff");
         popups.gameObject.SetActive(true);
         NewObject("ComicManager", Vector3.zero).AddComponent<ComicManager>().gameObject.SetActive(true);
         NewObject("BoardManager", Vector3.zero).AddComponent<BoardManager>().gameObject.SetActive(true);
