@@ -53,7 +53,7 @@ public class Main : MonoBehaviour
 	public static uint 					GS_POPUP_MGS_BOOSTER		= (0x1u << 30) | (0x1u << 23);
 	public static uint 					GS_POPUP_MGS_REVIEW			= (0x1u << 30) | (0x1u << 15);
 	public static uint 					GS_POPUP_MGS_MASK			= (0x1u << 30) | (0xFu << 20) | (0x1u << 15);
-	public static uint 					GS_POPUP_MGS_STOPTIME		= (0x1u << 30) | (0x3u << 12);
+	public static uint 					GS_POPUP_MGS_STOPTIME		= (0x1u << 30) | (0x3u << 10);
 	public static uint 					GS_POPUP_END_SERVER			= (0x1u << 30) | (0x1u << 14);
 	public static uint 					GS_NEXTSCENE				= (1u << 31);
 	public static uint 					GS_TRANSITION				= (1u << 27);

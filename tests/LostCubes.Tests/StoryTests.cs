@@ -97,18 +97,17 @@ public class StoryTests
 		using (Game game = new Game())
 		{
 			Game.main.userInfo.tutorialId = -1;
-			Game.main.userInfo.UserWorldData(0).SetStoryLevelUnlocked(2, true);
-			OpenLevel(game, 3);   // columns: path x from (x,0) to (x,4)
-			DrawPath(game, 0, 0, 0, 1, 0, 2, 0, 3, 0, 4);
-			TileSprite crossed = TileManager.inst.GetTileSprite(0, 2);
+			OpenLevel(game, 1);
+			DrawPath(game, 0, 0, 1, 0, 2, 0, 3, 0, 4, 0);
+			TileSprite crossed = TileManager.inst.GetTileSprite(2, 0);
 			ELEMENT first = crossed.element;
-			// from column 1 across column 0 and back: the soft break is restored
-			DrawPath(game, 1, 0, 1, 1, 1, 2, 0, 2, 1, 2);
+			// from row 1 across row 0 and back: the soft break is restored
+			DrawPath(game, 0, 1, 1, 1, 2, 1, 2, 0, 2, 1);
 			Assert.Equal(first, crossed.element);
-			// across column 0 and released there: the cut holds
-			DrawPath(game, 1, 0, 1, 1, 1, 2, 0, 2);
+			// across row 0 and released there: the cut holds
+			DrawPath(game, 0, 1, 1, 1, 2, 1, 2, 0);
 			Assert.NotEqual(first, crossed.element);
-			Assert.True(TileManager.inst.GetTileSprite(0, 3).isEmpty);
+			Assert.True(TileManager.inst.GetTileSprite(3, 0).isEmpty);
 		}
 	}
 

@@ -68,6 +68,8 @@ public class GameScenes {
 
         GUIManager gui = NewObject("GUIManager", Vector3.zero).AddComponent<GUIManager>();
         gui.storyModeGUIPrefab = Prefab("StoryGUI");
+        gui.speedModeGUIPrefab = Prefab("SpeedGUI");
+        gui.bonusTimePrefab = Prefab("BonusTime");
         gui.gameObject.SetActive(true);
         PopupManager popups = NewObject("PopupManager", Vector3.zero).AddComponent<PopupManager>();
         popups.screenBlockPrefab = Prefab("ScreenBlock");
