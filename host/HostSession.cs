@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using UnityEngine;
@@ -25,6 +26,10 @@ namespace LostCubes.Host
 			Application.resourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
 			Application.quitRequested = false;
 			EtceteraAndroid.openAlert = null;
+			// a new start is a new process: no earlier game's handlers stay subscribed to the plugins' events
+			foreach (Type plugin in new[] { typeof(GoogleIABManager), typeof(EtceteraAndroidManager), typeof(TwitterAndroidManager) })
+				foreach (FieldInfo f in plugin.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+					if (typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(null, null);
 			GameScenes.Register();
 			Player.LoadScene("Loader");
 		}
