@@ -25,7 +25,18 @@ public class StoryTests
 		game.TapAt(320, 540);
 		Vector3 p = Player.Objects.Where(o => o.name == "LevelButton(Clone)").ElementAt(level - 1).collider.bounds.center;
 		game.TapAt(p.x, p.y);
-		game.Wait(3);
+		game.Wait(1);
+		SkipComic(game);
+	}
+
+	// taps through the comic's panels, if one plays
+	public static int SkipComic(Game game)
+	{
+		int pages = 0;
+		for (; ComicManager.inst.isActive && pages < 10; pages++)
+			game.TapAt(320, 480);
+		game.Wait(2);
+		return pages;
 	}
 
 	public static void SolveRows(Game game)

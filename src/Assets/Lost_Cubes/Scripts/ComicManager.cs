@@ -383,7 +383,7 @@ public class ComicManager : MonoBehaviour {
             Main.inst.gameState |= Main.GS_STORYMODE;
 
             inst.Despawn();
-            Main.inst.DoStartStoryMode();
+            Main.inst.DoStartStoryMode(false);
         }
         else
         {

@@ -80,7 +80,12 @@ public class GameScenes {
         popups.purchaseAnimAdSales = Prefab("PurchaseAnimAdSales");
         popups.purchaseAnimFreeOff = Prefab("PurchaseAnimFreeOff");
         popups.gameObject.SetActive(true);
-        NewObject("ComicManager", Vector3.zero).AddComponent<ComicManager>().gameObject.SetActive(true);
+        ComicManager comics = NewObject("ComicManager", Vector3.zero).AddComponent<ComicManager>();
+        comics.openingWorld1 = new string[] { "Comics/EarthOpening1", "Comics/EarthOpening2" };
+        comics.endingWorld1 = new string[] { "Comics/EarthEnding" };
+        comics.openingWorld2 = new string[] { "Comics/MarsOpening" };
+        comics.endingWorld2 = new string[] { "Comics/MarsEnding" };
+        comics.gameObject.SetActive(true);
         NewObject("BoardManager", Vector3.zero).AddComponent<BoardManager>().gameObject.SetActive(true);
 
         GameObject drawIndicator = NewObject("DrawIndicator", Vector3.zero);
