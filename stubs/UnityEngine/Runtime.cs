@@ -133,7 +133,6 @@ namespace UnityEngine
 
 	public sealed class WWW : IDisposable
 	{
-		static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 		readonly Task<byte[]> request;
 		byte[] data;
 		string _error;
@@ -142,7 +141,7 @@ namespace UnityEngine
 		{
 			try
 			{
-				if (url.StartsWith("http://") || url.StartsWith("https://")) { request = http.GetByteArrayAsync(url); return; }
+				if (url.StartsWith("http://") || url.StartsWith("https://")) { request = Client().GetByteArrayAsync(url); return; }
 				if (url.StartsWith("jar:file://"))
 				{
 					string[] parts = url.Substring("jar:file://".Length).Split(new[] { "!/" }, 2, StringSplitOptions.None);
@@ -157,6 +156,16 @@ namespace UnityEngine
 				data = File.ReadAllBytes(url.StartsWith("file://") ? url.Substring("file://".Length) : url);
 			}
 			catch (Exception e) { _error = e.Message; }
+		}
+
+		// the http_proxy setting is read at each request, so a stand-in server on this machine can answer
+		static HttpClient Client()
+		{
+			string proxy = Environment.GetEnvironmentVariable("http_proxy") ?? Environment.GetEnvironmentVariable("HTTP_PROXY");
+			HttpClientHandler handler = new HttpClientHandler();
+			if (string.IsNullOrEmpty(proxy)) handler.UseProxy = false;
+			else handler.Proxy = new System.Net.WebProxy(proxy);
+			return new HttpClient(handler) { Timeout = TimeSpan.FromSeconds(10) };
 		}
 
 		public bool isDone { get { return request == null || request.IsCompleted; } }

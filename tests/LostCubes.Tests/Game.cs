@@ -13,16 +13,19 @@ public sealed class Game : IDisposable
 	public readonly string user;
 	public HostSession session;
 
-	public Game(string user = null)
+	readonly bool realTime;
+
+	public Game(string user = null, bool realTime = false)
 	{
 		this.user = user ?? Path.Combine(Path.GetTempPath(), "lostcubes-" + Guid.NewGuid().ToString("N"));
+		this.realTime = realTime;
 		Start();
 	}
 
 	// the start waits on the content check, which may take its full timeout when frames run faster than real time
 	void Start()
 	{
-		session = new HostSession(user, false);
+		session = new HostSession(user, realTime);
 		for (int i = 0; i < 30 * 30 && (Main.inst == null || Main.inst.gameState != Main.GS_MENU_WELCOME); i++)
 			session.Frame();
 		session.Wait(1);
