@@ -117,6 +117,12 @@ public static class FacebookAndroid
 public static class TwitterAndroid
 {
 	public static bool isLoggedIn() { return false; }
+
+	public static void postStatusUpdate(string status)
+	{
+		Debug.Log("TwitterAndroid.postStatusUpdate refused, not logged in: " + status);
+		Player.Later(TwitterAndroidManager.RaiseLoginFailed);
+	}
 }
 
 public static class TwitterAndroidManager
@@ -124,6 +130,7 @@ public static class TwitterAndroidManager
 	public static event Action<object> requestSucceededEvent;
 	public static event Action<string> requestFailedEvent;
 	public static event Action<string> loginDidFailEvent;
+	internal static void RaiseLoginFailed() { if (loginDidFailEvent != null) loginDidFailEvent("not logged in"); }
 }
 
 public static class GameCenterBinding

@@ -212,13 +212,15 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		public bool enabled { get; set; } = true;
-		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
+		// as in Unity, a disabled collider or one on an inactive object has empty bounds at the origin
+		public Bounds bounds { get { return enabled && gameObject.activeInHierarchy ? WorldBounds() : new Bounds(Vector3.zero, Vector3.zero); } }
+		protected virtual Bounds WorldBounds() { return new Bounds(transform.position, Vector3.zero); }
 	}
 
 	public class BoxCollider : Collider
 	{
 		public Vector3 size { get; set; } = Vector3.one;
-		public override Bounds bounds { get { return new Bounds(transform.position, Vector3.Scale(size, transform.lossyScale)); } }
+		protected override Bounds WorldBounds() { return new Bounds(transform.position, Vector3.Scale(size, transform.lossyScale)); }
 	}
 
 	public class Material : Object

@@ -14,11 +14,14 @@ public sealed class Game : IDisposable
 	public HostSession session;
 
 	readonly bool realTime;
+	/// <summary>The game's log since this game started.</summary>
+	public readonly StringWriter log = new StringWriter();
 
 	public Game(string user = null, bool realTime = false)
 	{
 		this.user = user ?? Path.Combine(Path.GetTempPath(), "lostcubes-" + Guid.NewGuid().ToString("N"));
 		this.realTime = realTime;
+		Debug.output = log;
 		Start();
 	}
 
@@ -75,6 +78,7 @@ public sealed class Game : IDisposable
 	public void Dispose()
 	{
 		Player.Reset();
+		Debug.output = Console.Error;
 		if (Directory.Exists(user)) Directory.Delete(user, true);
 	}
 }

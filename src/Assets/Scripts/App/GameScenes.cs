@@ -86,6 +86,13 @@ public class GameScenes {
         comics.openingWorld2 = new string[] { "Comics/MarsOpening" };
         comics.endingWorld2 = new string[] { "Comics/MarsEnding" };
         comics.gameObject.SetActive(true);
+        // the house banner's anchor, at the top of the screen once DisplayAd lifts it by the screen height
+        DefaultAd defaultAd = NewObject("DefaultAd", new Vector3(320, -50, 30)).AddComponent<DefaultAd>();
+        defaultAd.AdBanner320x50 = defaultAd.AdBanner640x100 = defaultAd.AdBanner728x90 = Prefab("AdBanner").gameObject;
+        defaultAd.advertisementPrefab = defaultAd.transform;
+        defaultAd.gameObject.SetActive(true);
+        AdsManager.defaultAd = defaultAd;
+
         NewObject("BoardManager", Vector3.zero).AddComponent<BoardManager>().gameObject.SetActive(true);
 
         GameObject drawIndicator = NewObject("DrawIndicator", Vector3.zero);

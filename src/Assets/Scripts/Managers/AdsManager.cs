@@ -1,12 +1,18 @@
 using UnityEngine;
 
-// Interstitials, the banner and video clips. No ad network is reachable on this device: every request is logged
-// and answered "no ad".
+// Interstitials, the banner and video clips. No ad network answers on this device: every request is logged and
+// answered "no ad", and the banner falls back to the house banner (DefaultAd). Nothing is asked while ads are removed.
 public class AdsManager {
 	public static string fluryKey = "LostCubesForAndroid";
+	public static DefaultAd defaultAd;
 	public static bool bannerShown = false;
 
+	static bool adRemoved {
+		get { return Main.inst != null && Main.inst.userInfo != null && Main.inst.userInfo.adRemoved; }
+	}
+
 	public static void Init() {
+		bannerShown = false;
 		Utils.LogWarning("AdsManager:Init()");
 	}
 
@@ -14,25 +20,36 @@ public class AdsManager {
 	}
 
 	public static bool ProcessInput(bool pressed, bool hold, bool released, Ray screenToRay) {
-		return false;
+		return bannerShown && defaultAd != null && defaultAd.ProcessInput(pressed, hold, released, screenToRay);
 	}
 
 	public static void RequestAndDisplayInterstitial(uint where) {
+		if (adRemoved)
+			return;
 		Utils.LogWarning("AdsManager:RequestAndDisplayInterstitial(" + where + ") no ad");
 	}
 
 	public static void ShowAdBanner() {
+		if (adRemoved || bannerShown)
+			return;
+		Utils.LogWarning("AdsManager:ShowAdBanner() no ad, house banner");
+		if (defaultAd != null)
+			defaultAd.DisplayAd();
 		bannerShown = true;
-		Utils.LogWarning("AdsManager:ShowAdBanner() no ad");
 	}
 
 	public static void RemoveAdBanner() {
-		bannerShown = false;
+		if (!bannerShown)
+			return;
 		Utils.LogWarning("AdsManager:RemoveAdBanner()");
+		if (defaultAd != null)
+			defaultAd.RemoveAd();
+		bannerShown = false;
 	}
 
 	public static void FetchFlurryClip() {
-		Utils.LogWarning("AdsManager:FetchFlurryClip() no clip");
+		if (!adRemoved)
+			Utils.LogWarning("AdsManager:FetchFlurryClip() no clip");
 	}
 
 	public static bool IsVideoAvailable() {

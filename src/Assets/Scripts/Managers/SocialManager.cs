@@ -15,11 +15,8 @@ public class SocialManager {
 	}
 
 	static void TwitterPost(string message) {
-		if (!TwitterAndroid.isLoggedIn()) {
-			Utils.LogWarning("SocialManager: Twitter post refused, not signed in: " + message);
-			return;
-		}
 		Utils.LogWarning("SocialManager: Twitter post: " + message);
+		TwitterAndroid.postStatusUpdate(message);
 	}
 
 	public static void FacebookShowPostStoryDialog(int score, string worldName, int level) {
