@@ -33,7 +33,6 @@ public class SpawnPoolsDict
 public class PrefabPool
 {
 	public Transform prefab;
-	public PrefabPool() { }
 	public PrefabPool(Transform prefab) { this.prefab = prefab; }
 }
 

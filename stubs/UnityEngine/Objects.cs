@@ -40,7 +40,6 @@ namespace UnityEngine
 		public int layer;
 		public Transform transform { get; private set; }
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, Player.loadingPrefab) { }
 		internal GameObject(string name, bool prefab)
 		{
@@ -186,7 +185,6 @@ namespace UnityEngine
 			}
 		}
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-		public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 	}
 
 	public sealed class Coroutine : YieldInstruction

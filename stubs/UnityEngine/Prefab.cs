@@ -1,5 +1,5 @@
 // Stand-in for Unity's prefab assets (not a Unity API): a prefab is shipped as XML and built here into GameObjects.
-// <GameObject name position scale rotation active> holds child GameObjects; any other element adds the component of that
+// <GameObject name position> holds child GameObjects; any other element adds the component of that
 // type name, its attributes setting public fields or properties (numbers, bools, strings, enums, "x,y,z" vectors,
 // "r,g,b,a" colours, arrays separated by ';' or ','; a field of an Object type takes a Resources path).
 using System;
@@ -24,10 +24,6 @@ namespace UnityEngine
 			GameObject go = new GameObject(e.GetAttribute("name"), true);
 			if (parent != null) go.transform.SetParentRaw(parent);
 			if (e.HasAttribute("position")) go.transform.localPosition = (Vector3)Parse(typeof(Vector3), e.GetAttribute("position"));
-			if (e.HasAttribute("scale")) go.transform.localScale = (Vector3)Parse(typeof(Vector3), e.GetAttribute("scale"));
-			if (e.HasAttribute("rotation")) go.transform.localEulerAngles = (Vector3)Parse(typeof(Vector3), e.GetAttribute("rotation"));
-			if (e.HasAttribute("active")) go.activeSelf = bool.Parse(e.GetAttribute("active"));
-			if (e.HasAttribute("layer")) go.layer = int.Parse(e.GetAttribute("layer"));
 			foreach (XmlNode node in e.ChildNodes)
 			{
 				XmlElement c = node as XmlElement;

@@ -85,7 +85,7 @@ public class MarketTests
 			Game.main.userInfo.tutorialId = -1;
 			StoryTests.OpenLevel(game, 1);
 			StoryTests.SolveRows(game);
-			Vector3 origin = -LostCubes.Host.HostSession.CameraPosition;
+			Vector3 origin = Vector3.zero - LostCubes.Host.HostSession.CameraPosition;
 			game.TapAt(origin.x, origin.y);
 			log = game.log.ToString();
 			Assert.Contains("SocialManager: Facebook post refused, not signed in", log);
