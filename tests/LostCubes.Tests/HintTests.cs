@@ -53,6 +53,27 @@ public class HintTests
 	}
 
 	[Fact]
+	public void ATouchWhileTheHintIndicatorFadesDoesNotLockTheBoard()
+	{
+		using (Game game = StartLevel(2))
+		{
+			Vector3 hint = game.Find("ButtonHint").collider.bounds.center - LostCubes.Host.HostSession.CameraPosition;
+			game.session.Touch(hint.x, hint.y);
+			for (int i = 0; i < 200 && !DrawIndicator.inst.isVisible; i++) game.session.Frame();
+			for (int i = 0; i < 200 && DrawIndicator.inst.isVisible; i++) game.session.Frame();
+			int row = Enumerable.Range(0, 5).First(r => TileManager.inst.GetTileSprite(2, r).isEmpty);
+			StoryTests.DrawPath(game, 0, row, 1, row);
+			game.Wait(1);
+			Assert.False(Game.main.hintProcessing);
+			StoryTests.DrawPath(game, 0, row, 1, row, 2, row, 3, row, 4, row);
+			Assert.True(TileManager.inst.GetTileSprite(4, row).pathSprite != null);
+			game.session.Touch(hint.x, hint.y);
+			game.Wait(3);
+			Assert.Empty(Player.errors);
+		}
+	}
+
+	[Fact]
 	public void TheSecondTutorialLevelWaitsForAHint()
 	{
 		using (Game game = new Game())
