@@ -57,5 +57,6 @@ class Handler(http.server.BaseHTTPRequestHandler):
 
 
 if __name__ == "__main__":
+    server = http.server.HTTPServer(("127.0.0.1", PORT), Handler)
     print("content server on 127.0.0.1:%d serving %s" % (PORT, FOLDER), flush=True)
-    http.server.HTTPServer(("127.0.0.1", PORT), Handler).serve_forever()
+    server.serve_forever()

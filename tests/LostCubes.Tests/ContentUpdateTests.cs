@@ -54,6 +54,7 @@ public class ContentUpdateTests : IDisposable
 			Assert.Contains("text TextTitle: Earth Reborn", game.session.Show());
 
 			server.Kill();
+			server.WaitForExit();
 			game.Restart();
 			Assert.Equal("Earth Reborn", WorldDataManager.WorldData(0).name);
 		}
