@@ -89,18 +89,18 @@ namespace LostCubes.Host
 			{
 				if (!go.activeInHierarchy) continue;
 				Collider c = go.collider;
+				tk2dAnimatedSprite anim = go.GetComponent<tk2dAnimatedSprite>();
+				string clip = anim != null && anim.CurrentClip != null ? anim.CurrentClip.name : null;
 				if (c != null && c.enabled)
 				{
 					Bounds b = c.bounds;
-					tk2dAnimatedSprite anim = go.GetComponent<tk2dAnimatedSprite>();
-					string clip = anim != null && anim.CurrentClip != null ? " clip " + (anim.anim != null ? anim.anim.name + ":" : "") + anim.CurrentClip.name : "";
 					sb.AppendLine(string.Format(ci, "collider {0} center {1:0} {2:0} size {3:0} {4:0}{5}", go.name,
-						b.center.x - cam.x, b.center.y - cam.y, b.size.x, b.size.y, clip));
+						b.center.x - cam.x, b.center.y - cam.y, b.size.x, b.size.y, clip != null ? " clip " + (anim.anim != null ? anim.anim.name + ":" : "") + clip : ""));
 				}
-				else if (go.GetComponent<tk2dAnimatedSprite>() != null && go.GetComponent<tk2dAnimatedSprite>().CurrentClip != null)
+				else if (clip != null)
 				{
 					Vector3 p = go.transform.position - cam;
-					sb.AppendLine(string.Format(ci, "sprite {0} center {1:0} {2:0} clip {3}", go.name, p.x, p.y, go.GetComponent<tk2dAnimatedSprite>().CurrentClip.name));
+					sb.AppendLine(string.Format(ci, "sprite {0} center {1:0} {2:0} clip {3}", go.name, p.x, p.y, clip));
 				}
 				tk2dTextMesh text = go.GetComponent<tk2dTextMesh>();
 				if (text != null && text.color.a > 0 && (go.renderer == null || go.renderer.enabled) && text.text != "")

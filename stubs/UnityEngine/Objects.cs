@@ -40,7 +40,7 @@ namespace UnityEngine
 		public int layer;
 		public Transform transform { get; private set; }
 
-		public GameObject(string name) : this(name, Player.loadingPrefab) { }
+		public GameObject(string name) : this(name, false) { }
 		internal GameObject(string name, bool prefab)
 		{
 			this.name = name;
@@ -57,7 +57,7 @@ namespace UnityEngine
 		public void SetActive(bool value)
 		{
 			activeSelf = value;
-			if (value && activeInHierarchy) Player.AwakeTree(transform);
+			if (value) Player.AwakeTree(transform);
 		}
 
 		public Collider collider { get { return GetComponent<Collider>(); } }
@@ -146,7 +146,7 @@ namespace UnityEngine
 				rotation = rot;
 				Vector3 ps = value == null ? Vector3.one : value.lossyScale;
 				localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
-				if (value != null && !gameObject.isPrefab && gameObject.activeInHierarchy) Player.AwakeTree(this);
+				if (value != null) Player.AwakeTree(this);
 			}
 		}
 

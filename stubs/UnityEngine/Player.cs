@@ -15,7 +15,7 @@ namespace UnityEngine
 		static readonly List<Object> pendingDestroy = new List<Object>();
 		static List<Action> later = new List<Action>();
 		static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-		internal static bool loadingPrefab;
+		static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> methods = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
 		static int frame;
 
 		/// <summary>Exceptions thrown by game code during lifecycle calls and coroutines, logged as Unity does.</summary>
@@ -132,14 +132,21 @@ namespace UnityEngine
 
 		internal static object Call(Component target, string method, params object[] args)
 		{
-			for (Type t = target.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-			{
-				MethodInfo m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (m == null || m.GetParameters().Length != args.Length) continue;
-				try { return m.Invoke(target, args); }
-				catch (TargetInvocationException e) { LogException(e.InnerException); return null; }
-			}
-			return null;
+			MethodInfo m = FindMethod(target.GetType(), method);
+			if (m == null || m.GetParameters().Length != args.Length) return null;
+			try { return m.Invoke(target, args); }
+			catch (TargetInvocationException e) { LogException(e.InnerException); return null; }
+		}
+
+		// the message method a component's class (or a base below MonoBehaviour) declares, looked up once a class
+		static MethodInfo FindMethod(Type type, string method)
+		{
+			KeyValuePair<Type, string> key = new KeyValuePair<Type, string>(type, method);
+			MethodInfo m;
+			if (methods.TryGetValue(key, out m)) return m;
+			for (Type t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+				m = t.GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+			return methods[key] = m;
 		}
 
 		static void LogException(Exception e)
@@ -182,7 +189,6 @@ namespace UnityEngine
 			foreach (KeyValuePair<Object, Object> pair in map.ToList())
 				if (pair.Key is Component && !(pair.Key is Transform)) CopyFields(pair.Key, pair.Value, map);
 			copy.name = source.name + "(Clone)";
-			copy.activeSelf = source.activeSelf;
 			if (position.HasValue) copy.transform.position = position.Value;
 			if (rotation.HasValue) copy.transform.rotation = rotation.Value;
 			AwakeTree(copy.transform);

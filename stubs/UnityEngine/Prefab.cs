@@ -13,10 +13,7 @@ namespace UnityEngine
 	{
 		public static GameObject Build(XmlElement e)
 		{
-			bool wasLoading = Player.loadingPrefab;
-			Player.loadingPrefab = true;
-			try { return BuildObject(e, null); }
-			finally { Player.loadingPrefab = wasLoading; }
+			return BuildObject(e, null);
 		}
 
 		static GameObject BuildObject(XmlElement e, Transform parent)

@@ -71,6 +71,7 @@ public class GameScenes {
         gui.speedModeGUIPrefab = Prefab("SpeedGUI");
         gui.bonusTimePrefab = Prefab("BonusTime");
         gui.gameObject.SetActive(true);
+
         PopupManager popups = NewObject("PopupManager", Vector3.zero).AddComponent<PopupManager>();
         popups.screenBlockPrefab = Prefab("ScreenBlock");
         popups.miniLoaderPrefab = Prefab("MiniLoader");
@@ -80,12 +81,14 @@ public class GameScenes {
         popups.purchaseAnimAdSales = Prefab("PurchaseAnimAdSales");
         popups.purchaseAnimFreeOff = Prefab("PurchaseAnimFreeOff");
         popups.gameObject.SetActive(true);
+
         ComicManager comics = NewObject("ComicManager", Vector3.zero).AddComponent<ComicManager>();
         comics.openingWorld1 = new string[] { "Comics/EarthOpening1", "Comics/EarthOpening2" };
         comics.endingWorld1 = new string[] { "Comics/EarthEnding" };
         comics.openingWorld2 = new string[] { "Comics/MarsOpening" };
         comics.endingWorld2 = new string[] { "Comics/MarsEnding" };
         comics.gameObject.SetActive(true);
+
         // the house banner's anchor, at the top of the screen once DisplayAd lifts it by the screen height
         DefaultAd defaultAd = NewObject("DefaultAd", new Vector3(320, -50, 30)).AddComponent<DefaultAd>();
         defaultAd.AdBanner320x50 = defaultAd.AdBanner640x100 = defaultAd.AdBanner728x90 = Prefab("AdBanner").gameObject;
