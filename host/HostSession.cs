@@ -37,6 +37,8 @@ namespace LostCubes.Host
 		public void Frame(Touch[] touches = null, KeyCode[] down = null, KeyCode[] up = null)
 		{
 			DateTime start = DateTime.UtcNow;
+			// an open native alert is modal: the game gets no touch and no key until it is answered
+			if (EtceteraAndroid.openAlert != null) { touches = null; down = null; up = null; }
 			Player.Step(FrameTime, touches, down, up);
 			if (realTime)
 			{

@@ -53,7 +53,7 @@ public class Main : MonoBehaviour
 	public static uint 					GS_POPUP_MGS_BOOSTER		= (0x1u << 30) | (0x1u << 23);
 	public static uint 					GS_POPUP_MGS_REVIEW			= (0x1u << 30) | (0x1u << 15);
 	public static uint 					GS_POPUP_MGS_MASK			= (0x1u << 30) | (0xFu << 20) | (0x1u << 15);
-	public static uint 					GS_POPUP_MGS_STOPTIME		= (0x1u << 30) | (0x3u << 10);
+	public static uint 					GS_POPUP_MGS_STOPTIME		= (0x1u << 30) | (0x1u << 13) | (0x1u << 11);
 	public static uint 					GS_POPUP_END_SERVER			= (0x1u << 30) | (0x1u << 14);
 	public static uint 					GS_NEXTSCENE				= (1u << 31);
 	public static uint 					GS_TRANSITION				= (1u << 27);
@@ -1308,6 +1308,7 @@ public class Main : MonoBehaviour
 		
 		DrawIndicator.inst.Hide(0.1f);
 		BoardManager.inst.isActive 								= false;
+		playEndingComic 										= false;
 		
 		if (IsGameState(GS_MENU_WORLD)) 
 		{

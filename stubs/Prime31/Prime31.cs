@@ -1,10 +1,12 @@
 // Plain stand-ins for the Prime31 Android plugins the game calls (Google billing, Etcetera native alerts, Flurry,
 // Facebook, Twitter, GameCenter and Prime31.Utils). They log what was asked and answer as a device with no account:
-// billing answers a frame later, finds the asked products with no purchases and refuses every purchase (unpaid);
-// an alert stays open until the host presses one of its buttons.
+// billing answers a frame later, finds the asked products with no purchases (unless a test adds owned ones) and
+// refuses every purchase (unpaid); an alert stays open until the host presses one of its buttons.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("LostCubes.Tests")]
 
 namespace Prime31
 {
@@ -40,7 +42,9 @@ public static class GoogleIABManager
 	public static event Action<string> consumePurchaseFailedEvent;
 
 	internal static void RaiseBillingSupported() { if (billingSupportedEvent != null) billingSupportedEvent(); }
-	internal static void RaiseInventory(List<GoogleSkuInfo> skus) { if (queryInventorySucceededEvent != null) queryInventorySucceededEvent(new List<GooglePurchase>(), skus); }
+	/// <summary>What the inventory reports as owned: nothing, unless a test's own call adds to it.</summary>
+	internal static readonly List<GooglePurchase> owned = new List<GooglePurchase>();
+	internal static void RaiseInventory(List<GoogleSkuInfo> skus) { if (queryInventorySucceededEvent != null) queryInventorySucceededEvent(new List<GooglePurchase>(owned), skus); }
 	internal static void RaisePurchaseFailed(string sku) { if (purchaseFailedEvent != null) purchaseFailedEvent("unpaid: " + sku); }
 	internal static void RaiseConsumeFailed(string sku) { if (consumePurchaseFailedEvent != null) consumePurchaseFailedEvent("not owned: " + sku); }
 }

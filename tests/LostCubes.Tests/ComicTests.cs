@@ -30,34 +30,43 @@ public class ComicTests
 		}
 	}
 
+	// clears Earth's last level with all the others starred, up to its summary
+	static void ClearEarth(Game game)
+	{
+		Game.main.userInfo.tutorialId = -1;
+		UserWorldData earth = Game.main.userInfo.UserWorldData(0);
+		for (int level = 0; level < 20; level++)
+		{
+			earth.SetStoryLevelUnlocked(level, true);
+			earth.SetStoryLevelStars(level, 3);
+		}
+		earth.SetStoryLevelUnlocked(20, true);
+		game.Tap("ButtonPlay");
+		game.TapAt(320, 540);
+		Vector3 secondPage = Player.Objects.Last(o => o.name == "PageButton(Clone)").collider.bounds.center;
+		game.TapAt(secondPage.x, secondPage.y);
+		TapLevel(game, 20);
+		Assert.Equal(20, Game.main.userInfo.gameId);
+		StoryTests.SolveRows(game);
+		StoryTests.DrawPath(game, 0, 3, 1, 3, 2, 3, 3, 3, 4, 3, 4, 4, 3, 4, 2, 4, 1, 4, 0, 4);
+		game.Wait(3);
+		Assert.Equal(Main.GS_POPUP_MGS_SUMMARY, Game.main.gameState & Main.GS_POPUP_MGS_SUMMARY);
+		Assert.True(Game.main.playEndingComic);
+	}
+
+	static void TapLevel(Game game, int index)
+	{
+		Vector3 p = Player.Objects.Where(o => o.name == "LevelButton(Clone)").ElementAt(index).collider.bounds.center - LostCubes.Host.HostSession.CameraPosition;
+		game.TapAt(p.x, p.y);
+		game.Wait(3);
+	}
+
 	[Fact]
 	public void ClearingAWorldsLastLevelPlaysItsEndingThenMovesToTheNextWorld()
 	{
 		using (Game game = new Game())
 		{
-			Game.main.userInfo.tutorialId = -1;
-			UserWorldData earth = Game.main.userInfo.UserWorldData(0);
-			for (int level = 0; level < 20; level++)
-			{
-				earth.SetStoryLevelUnlocked(level, true);
-				earth.SetStoryLevelStars(level, 3);
-			}
-			earth.SetStoryLevelUnlocked(20, true);
-			game.Tap("ButtonPlay");
-			game.TapAt(320, 540);
-			Vector3 last = Player.Objects.Last(o => o.name == "LevelButton(Clone)").collider.bounds.center;
-			Vector3 secondPage = Player.Objects.Last(o => o.name == "PageButton(Clone)").collider.bounds.center;
-			game.TapAt(secondPage.x, secondPage.y);
-			last = Player.Objects.Last(o => o.name == "LevelButton(Clone)").collider.bounds.center - LostCubes.Host.HostSession.CameraPosition;
-			game.TapAt(last.x, last.y);
-			game.Wait(3);
-			Assert.Equal(20, Game.main.userInfo.gameId);
-			StoryTests.SolveRows(game);
-			StoryTests.DrawPath(game, 0, 3, 1, 3, 2, 3, 3, 3, 4, 3, 4, 4, 3, 4, 2, 4, 1, 4, 0, 4);
-			game.Wait(3);
-			Assert.Equal(Main.GS_POPUP_MGS_SUMMARY, Game.main.gameState & Main.GS_POPUP_MGS_SUMMARY);
-			Assert.True(Game.main.playEndingComic);
-
+			ClearEarth(game);
 			game.Tap("ButtonSkip");
 			Assert.Equal(Main.GS_COMIC, Game.main.gameState & Main.GS_COMIC);
 			Assert.Contains("text Text: Earth is whole again. On to Mars!", game.session.Show());
@@ -67,6 +76,24 @@ public class ComicTests
 			Assert.Equal(Main.GS_MENU_WORLD_STORY, Game.main.gameState & 0xFFFF000F);
 			Assert.Contains("text TextTitle: Mars", game.session.Show());
 			Assert.Empty(Player.errors);
+		}
+	}
+
+	[Fact]
+	public void AnEndingLeftByStageSelectDoesNotPlayAtTheNextSkip()
+	{
+		using (Game game = new Game())
+		{
+			ClearEarth(game);
+			game.Tap("ButtonStageSelect");
+			TapLevel(game, 19);
+			Assert.Equal(19, Game.main.userInfo.gameId);
+			game.Tap("ButtonPause");
+			game.Tap("ButtonSkip");
+			game.Wait(2);
+			Assert.Equal(0u, Game.main.gameState & Main.GS_COMIC);
+			Assert.Equal(20, Game.main.userInfo.gameId);
+			Assert.Equal(Main.GS_STORYMODE, Game.main.gameState & Main.GS_STORYMODE);
 		}
 	}
 }

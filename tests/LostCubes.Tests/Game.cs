@@ -78,6 +78,7 @@ public sealed class Game : IDisposable
 	public void Dispose()
 	{
 		Player.Reset();
+		GoogleIABManager.owned.Clear();
 		Debug.output = Console.Error;
 		if (Directory.Exists(user)) Directory.Delete(user, true);
 	}

@@ -7,7 +7,7 @@ using Xunit;
 public class MarketTests
 {
 	[Fact]
-	public void AWorldForSaleStaysLockedWhenBillingAnswersUnpaidAndStarsUnlockIt()
+	public void AWorldForSaleStaysLockedWhenBillingAnswersUnpaidLeavesTheNextAlertWorkingAndStarsUnlockIt()
 	{
 		using (Game game = new Game())
 		{
@@ -26,13 +26,25 @@ public class MarketTests
 			Assert.False(Game.main.userInfo.UserWorldData(1).unlocked);
 			Assert.False(Game.main.userInfo.UserWorldData(1).paid);
 
+			// the failed purchase leaves no popup bits behind: the next alert's OK is taken at once
+			Game.main.userInfo.UserWorldData(0).SetStoryLevelStars(0, 3);
+			game.session.Back();
+			game.Wait(1);
+			game.Tap("ButtonOptions");
+			game.Tap("ButtonReset");
+			Assert.True(game.session.Alert("OK"));
+			game.Wait(1);
+			Assert.Null(EtceteraAndroid.openAlert);
+			Assert.Equal(0, Game.main.userInfo.UserWorldData(0).GetStoryLevelStars(0));
+			game.session.Back();
+			game.Wait(1);
+
 			UserWorldData earth = Game.main.userInfo.UserWorldData(0);
 			for (int level = 0; level < 2; level++)
 			{
 				earth.SetStoryLevelUnlocked(level, true);
 				earth.SetStoryLevelStars(level, 3);
 			}
-			game.Tap("ButtonBack(Clone)");
 			game.Tap("ButtonPlay");
 			Assert.True(Game.main.userInfo.UserWorldData(1).unlocked);
 			Assert.Equal(AchievementManager.UNLOCK_WORLD2, Game.main.userInfo.achievementUnlock & AchievementManager.UNLOCK_WORLD2);

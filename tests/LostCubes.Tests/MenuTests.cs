@@ -64,7 +64,7 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void OptionsPopupButtonsResetAndCredits()
+	public void OptionsPopupButtonsRestoreResetAndCredits()
 	{
 		using (Game game = new Game())
 		{
@@ -74,10 +74,12 @@ public class MenuTests
 			game.Tap("ButtonMoreGames");
 			game.Tap("ButtonFacebook");
 			Assert.Equal(new[] { Main.URL_APPSTORE, Main.URL_FACEBOOK }, Application.openedURLs.Skip(Application.openedURLs.Count - 2));
+			GoogleIABManager.owned.Add(new GooglePurchase { productId = "ppl.unity.lostcubes.world2", purchaseState = GooglePurchase.GooglePurchaseState.Purchased });
 			game.Tap("ButtonRestore");
 			game.Wait(1);
 			Assert.Equal(0u, Game.main.gameState & Main.GS_WAIT_FOR_SERVER);
-			Assert.False(Game.main.userInfo.UserWorldData(1).unlocked);
+			Assert.True(Game.main.userInfo.UserWorldData(1).paid);
+			Assert.True(Game.main.userInfo.UserWorldData(1).unlocked);
 
 			game.Tap("ButtonReset");
 			Assert.Equal("Confirm User Data Deletion", EtceteraAndroid.openAlert[0]);
@@ -132,12 +134,15 @@ public class MenuTests
 	}
 
 	[Fact]
-	public void BackKeyClosesTheOpenScreenAndAsksToQuitOnWelcome()
+	public void BackKeyClosesTheOpenScreenAndAsksToQuitOnWelcomeInAModalAlert()
 	{
 		using (Game game = new Game())
 		{
 			game.session.Back();
 			Assert.Equal("Warning", EtceteraAndroid.openAlert[0]);
+			// the native alert is modal: a tap behind it reaches nothing
+			game.Tap("ButtonOptions");
+			Assert.Equal(Main.GS_MENU_WELCOME, Game.main.gameState);
 			Assert.True(game.session.Alert("Cancel"));
 
 			game.Tap("ButtonOptions");

@@ -308,13 +308,13 @@ public class MainMenu : MonoBehaviour {
                 Utils.LogWarning("MainMenu GooglePlay.productListReceived purchases[" + j + "].purchaseState : " + purchases[j].purchaseState);
 
                 
-					if ((purchases[j].productId.ToLowerInvariant().Contains("obravo.unity.lostcubes.world"))||
+					if ((purchases[j].productId.ToLowerInvariant().Contains("ppl.unity.lostcubes.world"))||
 					    (purchases[j].productId.ToLowerInvariant().Contains("android.test.purchased")))
                     {
 					Utils.LogWarning("MainMenu GooglePlay.productListReceived Restore : " + purchases[j].productId);
 
 	                    onStoreKitPurchaseSuccessful(purchases[j]);
-	                }else if((purchases[j].productId.ToLowerInvariant().Contains("obravo.unity.lostcubes.hintpack")))
+	                }else if((purchases[j].productId.ToLowerInvariant().Contains("ppl.unity.lostcubes.hintpack")))
                     {
 					Utils.LogWarning("MainMenu GooglePlay.productListReceived Need To Consume : " + purchases[j].productId);
 
