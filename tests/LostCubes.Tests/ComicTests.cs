@@ -45,20 +45,14 @@ public class ComicTests
 		game.TapAt(320, 540);
 		Vector3 secondPage = Player.Objects.Last(o => o.name == "PageButton(Clone)").collider.bounds.center;
 		game.TapAt(secondPage.x, secondPage.y);
-		TapLevel(game, 20);
+		StoryTests.TapLevel(game, 20);
+		game.Wait(3);
 		Assert.Equal(20, Game.main.userInfo.gameId);
 		StoryTests.SolveRows(game);
 		StoryTests.DrawPath(game, 0, 3, 1, 3, 2, 3, 3, 3, 4, 3, 4, 4, 3, 4, 2, 4, 1, 4, 0, 4);
 		game.Wait(3);
 		Assert.Equal(Main.GS_POPUP_MGS_SUMMARY, Game.main.gameState & Main.GS_POPUP_MGS_SUMMARY);
 		Assert.True(Game.main.playEndingComic);
-	}
-
-	static void TapLevel(Game game, int index)
-	{
-		Vector3 p = Player.Objects.Where(o => o.name == "LevelButton(Clone)").ElementAt(index).collider.bounds.center - LostCubes.Host.HostSession.CameraPosition;
-		game.TapAt(p.x, p.y);
-		game.Wait(3);
 	}
 
 	[Fact]
@@ -86,7 +80,8 @@ public class ComicTests
 		{
 			ClearEarth(game);
 			game.Tap("ButtonStageSelect");
-			TapLevel(game, 19);
+			StoryTests.TapLevel(game, 19);
+			game.Wait(3);
 			Assert.Equal(19, Game.main.userInfo.gameId);
 			game.Tap("ButtonPause");
 			game.Tap("ButtonSkip");

@@ -23,10 +23,16 @@ public class StoryTests
 	{
 		game.Tap("ButtonPlay");
 		game.TapAt(320, 540);
-		Vector3 p = Player.Objects.Where(o => o.name == "LevelButton(Clone)").ElementAt(level - 1).collider.bounds.center;
-		game.TapAt(p.x, p.y);
+		TapLevel(game, level - 1);
 		game.Wait(1);
 		SkipComic(game);
+	}
+
+	// taps the level screen's button for that level (0-based), on whichever page the camera shows
+	public static void TapLevel(Game game, int index)
+	{
+		Vector3 p = Player.Objects.Where(o => o.name == "LevelButton(Clone)").ElementAt(index).collider.bounds.center - LostCubes.Host.HostSession.CameraPosition;
+		game.TapAt(p.x, p.y);
 	}
 
 	// taps through the comic's panels, if one plays
