@@ -54,6 +54,7 @@ namespace LostCubes.Host
 					case "drag":
 						List<Vector2> points = new List<Vector2>();
 						for (int i = 1; i + 1 < w.Length; i += 2) points.Add(new Vector2(float.Parse(w[i], ci), float.Parse(w[i + 1], ci)));
+						if (points.Count == 0) throw new FormatException("a drag needs a point");
 						session.Drag(points);
 						break;
 					case "back": session.Back(); break;

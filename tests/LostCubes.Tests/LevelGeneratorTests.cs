@@ -5,12 +5,13 @@ using Xunit;
 public class LevelGeneratorTests
 {
 	[Theory]
-	[InlineData(5, 4, 1)]
-	[InlineData(7, 6, 11)]
-	[InlineData(9, 9, 23)]
-	public void GeneratedLevelCoversTheBoardWithConnectedLinesThatNeverShareAPoint(int size, int lines, int seed)
+	[InlineData(5, 4, 1.5, 1)]
+	[InlineData(7, 6, 1.5, 11)]
+	[InlineData(9, 9, 1.5, 23)]
+	[InlineData(5, 10, 0.5, 1)]
+	public void GeneratedLevelCoversTheBoardWithConnectedLinesThatNeverShareAPoint(int size, int lines, double deviation, int seed)
 	{
-		IEnumerator run = CreateLevel.Generate(size, lines, 1.5, seed);
+		IEnumerator run = CreateLevel.Generate(size, lines, deviation, seed);
 		int steps = 0;
 		while (run.MoveNext()) Assert.True(++steps < 100000, "generator did not finish");
 

@@ -35,4 +35,37 @@ public class StartTests
 			Assert.Equal(Main.GS_MENU_WELCOME, Game.main.gameState);
 		}
 	}
+
+	[Fact]
+	public void HostAnswersACommandWithoutItsNumbersAndGoesOn()
+	{
+		string user = Path.Combine(Path.GetTempPath(), "lostcubes-host-" + System.Guid.NewGuid().ToString("N"));
+		StringWriter output = new StringWriter();
+		System.IO.TextReader stdin = System.Console.In;
+		System.IO.TextWriter stdout = System.Console.Out;
+		System.Console.SetIn(new StringReader("drag\ndrag 5\nshow\n"));
+		System.Console.SetOut(output);
+		try { LostCubes.Host.Program.Main(new[] { "--user", user }); }
+		finally { System.Console.SetIn(stdin); System.Console.SetOut(stdout); Player.Reset(); Directory.Delete(user, true); }
+		Assert.Contains("bad command: drag\nbad command: drag 5\ngameState", output.ToString().Replace("\r", ""));
+	}
+
+	[Fact]
+	public void BrokenUserCopiesAreRebuiltFromTheBundle()
+	{
+		using (Game game = new Game())
+		{
+			foreach (string file in new[] { "BoardHeader.xml", "VersionUCM.xml" })
+			{
+				File.WriteAllText(Path.Combine(game.user, file), "broken");
+				game.Restart();
+				Assert.Equal(Main.GS_MENU_WELCOME, Game.main.gameState);
+				Assert.Contains("<", File.ReadAllText(Path.Combine(game.user, file)));
+			}
+			BoardDataManager.LoadBoardData(BOARD_TYPE.SIZE_5, 0);
+			File.WriteAllText(Path.Combine(game.user, "BoardData/SIZE_5/0001.xml"), "broken");
+			BoardDataManager.LoadBoardData(BOARD_TYPE.SIZE_5, 1);
+			Assert.Equal("0000", BoardDataManager.boardData.id);
+		}
+	}
 }

@@ -125,6 +125,11 @@ public class StoryTests
 			DrawPath(game, 0, 1, 1, 1, 2, 1, 2, 0);
 			Assert.NotEqual(first, crossed.element);
 			Assert.True(TileManager.inst.GetTileSprite(3, 0).isEmpty);
+			// a path cut back to nothing has no tail
+			TilePath path = new TilePath();
+			path.Add(crossed);
+			path.Remove(crossed);
+			Assert.Null(path.tail);
 		}
 	}
 

@@ -52,13 +52,13 @@ public class VersionControl : MonoBehaviour
     IEnumerator CheckWebVersion()
     {
         WWW www = new WWW("http://ucm.content.example/ContentVersionAPI/LostCubesForAndroid?currentVersion="+_userVersion.lastUpdate);
-        float timeElapsed = 0;
+        float timeElapsed = 0, startTime = Time.time;
         while(timeElapsed < 5 && !www.isDone && www.error == null)
         {
 			Utils.LogWarning("VersionControl:CheckWebVersion : IsNotDone");
             yield return new WaitForSeconds(0.05f);
 			Utils.LogWarning("VersionControl:CheckWebVersion timeElapsed:"+timeElapsed);
-            timeElapsed += Time.deltaTime;
+            timeElapsed = Time.time - startTime;
         }
         if( www.isDone )
         {
@@ -173,7 +173,7 @@ public class VersionControl : MonoBehaviour
                     try
                     {
                         // Get the user version data
-                        _userVersion = XML.DeserializeObject(xmlUserData, "VersionData") as VersionData;
+                        _userVersion = XML.DeserializeObject(xmlUserData, "VersionData") as VersionData ?? new VersionData();
                         VersionStringComparer comparer = new VersionStringComparer();
                         if (comparer.Compare(bundleData.versionId, _userVersion.versionId) == 1)
                         {

@@ -66,6 +66,7 @@ public class WorldHeader {
 				path = Application.persistentDataPath + "/StreamAsset_FileList.txt";
 
 				string[] splitString = wwwLocal.text.Split( new string[] {"\r\n", "\n"}, System.StringSplitOptions.RemoveEmptyEntries);
+				wwwLocal.Dispose();
 				foreach(string line in splitString) {
 					if(line.ToLowerInvariant().Contains(@"\worlddata\".ToString()) && line.ToLowerInvariant().Contains(@".xml")) {
 						worldCount++;
@@ -171,7 +172,7 @@ public class WorldDataManager {
 		}
 
 		if(userXML != string.Empty) {
-			worldHeader = XML.DeserializeObject(userXML, "WorldHeader") as WorldHeader;
+			worldHeader = XML.DeserializeObject(userXML, "WorldHeader") as WorldHeader ?? new WorldHeader();
 			worldData = new WorldData[worldCount];
 			
 			worldHeader.Init();

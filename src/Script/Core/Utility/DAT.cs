@@ -58,6 +58,7 @@ public class DAT {
         while (!www.isDone) ;
         Utils.LogWarning("XML:LoadAppBundleXML() filePath:" + filePath + " DONE! Data:" + www.text);
         byte[] data = www.bytes;
+        www.Dispose();
         System.GC.Collect();
         return data;
     }

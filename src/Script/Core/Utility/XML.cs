@@ -31,13 +31,14 @@ public class XML {
     /// </summary>
     public static string LoadAppBundleXML(string fileName) {
         string filePath = Application.streamingAssetsPath + "/" + fileName;
-        WWW www = new WWW(filePath);
-        while (!www.isDone) ;
-        if (www.error != null) {
-            Utils.LogWarning("XML:LoadAppBundleXML() filePath:" + filePath + " ERROR:" + www.error);
-            return "";
+        using (WWW www = new WWW(filePath)) {
+            while (!www.isDone) ;
+            if (www.error != null) {
+                Utils.LogWarning("XML:LoadAppBundleXML() filePath:" + filePath + " ERROR:" + www.error);
+                return "";
+            }
+            return www.text.TrimStart('\uFEFF');
         }
-        return www.text.TrimStart('\uFEFF');
     }
 
     public static XmlElement LoadAppBundleXmlElement(string fileName) {

@@ -391,7 +391,7 @@ public class TilePath
         }
         tiles.RemoveRange( tileIdx, tiles.Count - tileIdx);
 
-        tail = tiles[tiles.Count > 0 ? tiles.Count - 1 : 0];
+        tail = tiles.Count > 0 ? tiles[tiles.Count - 1] : null;
 
         if (completed)
             OnPathBreak();

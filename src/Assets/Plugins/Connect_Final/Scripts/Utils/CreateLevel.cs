@@ -38,7 +38,7 @@ public class CreateLevel
                 currentAmountOfLines++;
 	            
                 noOfOverallTries--;
-                if (noOfOverallTries == 0 && !helper.MoreThan2FieldsFree(newLevel.GetAllFreePoints()))
+                if (noOfOverallTries == 0 || !helper.MoreThan2FieldsFree(newLevel.GetAllFreePoints()))
                 {
                     break;
                 }

@@ -226,6 +226,7 @@ public class BoardHeader
 				path =  UnityEngine.Application.persistentDataPath + "/StreamAsset_FileList.txt";
 
 				string[] lines = www.text.Split(new string[] { "\r\n", "\n"}, StringSplitOptions.RemoveEmptyEntries);
+				www.Dispose();
 				List<string> size5BoardFiles = new List<string>();
 				foreach (var line in lines)
 				{
@@ -284,13 +285,14 @@ public class BoardDataManager
 		string dataString = XML.LoadUserXML("BoardHeader.xml");
 		if (dataString != string.Empty)
 		{
-			boardHeader = XML.DeserializeObject(dataString, "BoardHeader") as BoardHeader;
+			BoardHeader header = XML.DeserializeObject(dataString, "BoardHeader") as BoardHeader;
 
-			if (boardHeader == null)
+			if (header == null)
 			{
 				return false;
 			}
 
+			boardHeader = header;
 			return true;
 		}
 
@@ -313,10 +315,11 @@ public class BoardDataManager
 		
 		if (dataString != string.Empty)
 		{
-			boardData = XML.DeserializeObject(dataString, "BoardData") as BoardData;
+			BoardData data = XML.DeserializeObject(dataString, "BoardData") as BoardData;
 
-			if (boardData != null)
+			if (data != null)
 			{
+				boardData = data;
 				if (isNewCopyCache == true)
 				{
 					SaveBoardData();
@@ -423,7 +426,7 @@ public class BoardDataManager
 
 	static void DeleteAllCacheBoardData()
 	{
-		string userPath = UnityEngine.Application.dataPath + "/../../Documents/ConnectIt/";
+		string userPath = UnityEngine.Application.persistentDataPath + "/";
         Utils.LogWarning("BoardDataManager::DeleteAllCacheBoardData userPath==" + userPath);
 		for (BOARD_TYPE boardType = BOARD_TYPE.SIZE_5;(int)boardType < 10;++boardType)
 		{
@@ -436,7 +439,7 @@ public class BoardDataManager
 				for (int i = 0;i < xmlfiles.Length;i++)
 				{
 					Utils.LogWarning("deleting: " + xmlfiles[i].ToString());
-					System.IO.File.Delete(xmlfiles[i].ToString());
+					System.IO.File.Delete(xmlfiles[i].FullName);
 				}
 			}
 		}
