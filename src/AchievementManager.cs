@@ -55,7 +55,7 @@ public class AchievementManager
 		{ALL_STAR_WORLD5	, "AllStarWorld05"	},
 		{ALL_STAR_WORLD6	, "AllStarWorld06"	},
 		{ALL_STAR_WORLD7	, "AllStarWorld07"	},
-		{ALL_STAR_WORLD8	, "(AllStarWorld08"	},
+		{ALL_STAR_WORLD8	, "AllStarWorld08"	},
 		{ALL_STAR_WORLD9	, "AllStarWorld09"	},
 		{ALL_STAR_WORLD10	, "AllStarWorld10"	},
 
@@ -503,7 +503,8 @@ public class AchievementManager
 					ReportAchievementUnlocked(achievementConsecutiveName[targetedConsecutiveType]);
 				}
 			} else {
-				achievementKey |= targetedConsecutiveType;
+				achievementKey &= ~(CONSECUTIVE_TYPE_MASK | CONSECUTIVE_COUNT_MASK);
+				achievementKey |= targetedConsecutiveType | 1;
 			}
 		}
 

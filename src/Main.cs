@@ -1982,10 +1982,10 @@ public class Main : MonoBehaviour
 			Utils.LogWarning("Main:Exit App OK");
 			StopAllCoroutines ();
 			Application.Quit();
-			System.Diagnostics.Process.GetCurrentProcess().Kill(); 
 			FlurryAndroid.onEndSession();
 			
 			EtceteraAndroidManager.alertButtonClickedEvent				-= onEtceteraExitOkCancelPressed;
+			System.Diagnostics.Process.GetCurrentProcess().Kill(); 
 		}
 		else
 		{

@@ -57,6 +57,7 @@ public class MarketTests
 		using (Game game = new Game())
 		{
 			Assert.Contains("RequestAndDisplayInterstitial(0) no ad", game.log.ToString());
+			Device.aspectRatio = ASPECT_RATIO.RATIO4_3;
 			game.Tap("ButtonPlay");
 			Assert.NotNull(game.Find("AdBanner(Clone)"));
 			game.Tap("AdBanner(Clone)");

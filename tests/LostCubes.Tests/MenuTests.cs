@@ -130,6 +130,11 @@ public class MenuTests
 			Assert.Equal("off up", game.Clip("SwitchSound"));
 			game.Tap("SwitchSound");
 			Assert.Equal(1f, AudioListener.volume);
+			// music asked for while the last fades out comes back at the music's level
+			AudioManager.inst.FadeOutBGM();
+			AudioManager.inst.PlayBGM(BGM.MASTER);
+			game.Wait(3);
+			Assert.Equal(0.4f, Game.main.bgmAudioSource.volume);
 		}
 	}
 

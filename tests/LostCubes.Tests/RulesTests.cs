@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
+using System.Xml;
 using LevelGenerator;
 using UnityEngine;
 using Xunit;
@@ -47,6 +49,48 @@ public class RulesTests : IDisposable
 		Assert.True(MathUtils.EaseInOutQuad(0, 10, 0.25f) < 2.5f);
 		Assert.Equal(7.5f, MathUtils.GetEaseEquationByName("Linear", "x.xml")(0, 10, 0.75f));
 		Assert.Equal(2.5f * 2.5f / 5, MathUtils.GetEaseEquationByName("Unknown", "x.xml")(0, 10, 0.25f));
+	}
+
+	[Fact]
+	public void TransitionsRunEveryNodeToItsEndAndBearMissingParentsAndFormattedNumbers()
+	{
+		GameObject go = new GameObject("Moved");
+		Transition t = go.AddComponent<Transition>();
+		t.XMLFile = "";
+		TransitionNode move = t.AddNode("Move");
+		move.type = TRANS_TYPE.POSITION;
+		move.target = new Vector4(0, 100, 0, 0);
+		move.duration = 30;
+		t.AddNode("Wait").type = TRANS_TYPE.NONE;
+		t.Init();
+		t.JumpToFinish();
+		Assert.Equal(100f, go.transform.localPosition.y);
+
+		Transition empty = new GameObject("Empty").AddComponent<Transition>();
+		empty.XMLFile = "";
+		empty.Init();
+		Assert.True(Task.Run(empty.JumpToFinish).Wait(5000), "JumpToFinish on no nodes never ends");
+
+		XmlDocument doc = new XmlDocument();
+		doc.LoadXml("<TransitionNode><type>PARENT</type><target>NoSuchObject</target></TransitionNode>");
+		TransitionNode detach = new TransitionNode();
+		foreach (XmlNode x in doc.DocumentElement.ChildNodes) detach.ParseXmlNode(x, "t.xml");
+
+		GameObject label = new GameObject("Score");
+		tk2dTextMesh text = label.AddComponent<tk2dTextMesh>();
+		text.text = "1,200";
+		Transition counter = label.AddComponent<Transition>();
+		counter.XMLFile = "";
+		TransitionNode count = counter.AddNode("Count");
+		count.type = TRANS_TYPE.NUMBER;
+		count.textFormat = "#,0";
+		count.target = new Vector4(2000, 0, 0, 0);
+		count.duration = 30;
+		count.startTime = -1;
+		counter.Init();
+		counter.ActivateNode("Count");
+		counter.JumpToFinish();
+		Assert.Equal("2,000", text.text);
 	}
 
 	[Fact]

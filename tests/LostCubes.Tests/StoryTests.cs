@@ -69,6 +69,9 @@ public class StoryTests
 			string saved = File.ReadAllText(Path.Combine(game.user, "UserInfo.xml"));
 			Assert.Contains("<storyModeLevelData>", saved);
 			Assert.True(Game.main.userInfo.UserWorldData(0).IsStoryLevelUnlocked(1));
+			// three stars on another board size starts a new streak
+			AchievementManager.NotifyStoryLevelCleared(3, 0, BOARD_TYPE.SIZE_6);
+			Assert.Equal(AchievementManager.CONSECUTIVE_6_3_STAR_6x6 | 1, Game.main.userInfo.achievementConsecutive);
 
 			game.Tap("ButtonSkip");
 			game.Wait(3);

@@ -162,7 +162,7 @@ public class CubeAnim : MonoBehaviour {
         else {
             int minNum = 0;
             int maxNum = _animState == ANIM_STATE.ACTIVE ? 1 : 2;
-            switch (UnityEngine.Random.Range(minNum, maxNum)) {
+            switch (UnityEngine.Random.Range(minNum, maxNum + 1)) {
                 case 0:
                     character.Play("idle");
                     nextAnimTime = cubeInfo.IdleRandomNextAnimTime((int)_animState);
@@ -183,6 +183,8 @@ public class CubeAnim : MonoBehaviour {
         pairedCube._playPairedFx = _playPairedFx = true;
         character.Play("jump");
         pairedCube.character.Play("jump");
+        while ((character.CurrentClip != null && character.CurrentClip.name == "jump") || (pairedCube.character.CurrentClip != null && pairedCube.character.CurrentClip.name == "jump"))
+            yield return 0;
         pairedCube.nextAnimTime = nextAnimTime = 10.0f;
         pairedCube._playPairedFx = _playPairedFx = false;
         if (fxPool != null) {

@@ -71,7 +71,8 @@ public class AudioManager : MonoBehaviour
     public void PlayCubeSfx(AudioSource audioSource, CUBE_SFX id)
     {
         PlayCubeSfx(audioSource, cubeSfx[(int)id]);
-        audioSource.volume = CUBE_SFX_VOLUME;
+        if (audioSource.volume == 1f)
+            audioSource.volume = CUBE_SFX_VOLUME;
     }
 
     bool isHappySfx(AudioClip clip)
@@ -201,7 +202,10 @@ public class AudioManager : MonoBehaviour
         audioSource.volume = 1;
 
         if (nextBGM != BGM.NONE)
+        {
             Play(audioSource, bgm[(int)nextBGM], true);
+            audioSource.volume = BGM_VOLUME;
+        }
     }
 
     public void VolumeDownBGM()

@@ -20,7 +20,7 @@ public class DefaultAd : MonoBehaviour {
         spawnpos.z -= 35;
         spawnpos.y += Screen.height;
 
-        if (Device.aspectRatio != ASPECT_RATIO.RATIO4_3)
+        if (Device.aspectRatio != ASPECT_RATIO.RATIO16_9 && Device.aspectRatio != ASPECT_RATIO.RATIO3_2)
             advertisementObject = Instantiate(AdBanner728x90, spawnpos, Quaternion.identity) as GameObject;
         else if (Device.aspectRatio == ASPECT_RATIO.RATIO16_9)
             advertisementObject = Instantiate(AdBanner640x100, spawnpos, Quaternion.identity) as GameObject;

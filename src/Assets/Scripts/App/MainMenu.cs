@@ -55,6 +55,7 @@ public class MainMenu : MonoBehaviour {
     private ClickItem[] planets = new ClickItem[3];
     private Vector3[] planetsAnchor = new Vector3[3];
     private Dictionary<string, tk2dSpriteAnimation> planetsAnim = new Dictionary<string, tk2dSpriteAnimation>();
+    private string[] planetsAnimName = new string[3];
 	private float anchorDistX;
     private float dragBounceTime = 1f;
 	
@@ -1988,7 +1989,7 @@ public class MainMenu : MonoBehaviour {
             anim = planetsAnim[assetName] = AssetBundleManager.inst.Instantiate(bundleName, assetName).
                 gameObject.GetComponent<tk2dSpriteAnimation>();
         } else {
-            anim = planetsAnim[assetName];
+            while (planetsAnim.TryGetValue(assetName, out anim) && anim == null) yield return 0;
         }
 
         animSprite.anim = anim;
@@ -1999,6 +2000,7 @@ public class MainMenu : MonoBehaviour {
         tk2dSpriteAnimation oldAnim = planets[i].anim;
 
         string assetName = "Planet" + name;
+        planetsAnimName[i] = assetName;
         
         if (fadeIn) {
             planets[i].FadeOut(0.01f);
@@ -2023,9 +2025,10 @@ public class MainMenu : MonoBehaviour {
             anim = planetsAnim[assetName] = AssetBundleManager.inst.Instantiate(bundleName, assetName).
                 gameObject.GetComponent<tk2dSpriteAnimation>();
         } else {
-            anim = planetsAnim[assetName];
+            while (planetsAnim.TryGetValue(assetName, out anim) && anim == null) yield return 0;
         }
 
+        if (planetsAnimName[i] != assetName) yield break;
         planets[i].anim = anim;
         planets[i].Play("default");
 

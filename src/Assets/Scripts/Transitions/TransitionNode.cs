@@ -54,7 +54,8 @@ public class TransitionNode
 					_targetParent = null;
 				else
 				{
-					_targetParent = GameObject.Find( xmlNode.InnerText ).transform;
+					GameObject targetParent = GameObject.Find( xmlNode.InnerText );
+					_targetParent = targetParent != null ? targetParent.transform : null;
 					if (_targetParent == null)
 						Utils.LogError( "Target parent not found:" + xmlNode.InnerText + ": " + XMLFile );
 				}
@@ -258,7 +259,7 @@ public class TransitionNode
 			_start = obj.transform.localPosition;
 			break;
 		case TRANS_TYPE.ROTATION:
-			_start = obj.transform.localRotation.eulerAngles;
+			_start = obj.transform.eulerAngles;
 			break;
 		case TRANS_TYPE.SCALE:
 			_start = obj.transform.localScale;
@@ -267,7 +268,7 @@ public class TransitionNode
 			_start = _sprite != null ? _sprite.color : (_animSprite != null ? _animSprite.color : (_textSprite != null ? _textSprite.color : Color.white));
 			break;
 		case TRANS_TYPE.NUMBER:
-			_start.x = _textSprite != null ? float.Parse( _textSprite.text ) : 0;
+			float.TryParse( _textSprite != null ? _textSprite.text : null, System.Globalization.NumberStyles.Any, null, out _start.x );
 			break;
 		default:
 			break;
@@ -426,7 +427,7 @@ public class TransitionNode
 		{
 			int num = (int) Mathf.Lerp( _start.x, target.x, timePassed );
 
-			if (_textSprite != null && int.Parse( _textSprite.text ) != num)
+			if (_textSprite != null && _textSprite.text != num.ToString( textFormat ))
 			{
 				_textSprite.text = num.ToString( textFormat );
 				_textSprite.Commit();

@@ -2189,7 +2189,7 @@ public class PopupManager : MonoBehaviour
 			{
 				SpawnScreenBlock();
 				screenBlock.transform.position = initPos + new Vector3(0, main.camera.transform.position.y,
-													popupWindow[popupCount].transform.position.z + 0.41f);
+													popupWindow[popupCount - 1].transform.position.z + 0.41f);
 			}
 			
 			

@@ -165,9 +165,9 @@ public class Transition : MonoBehaviour {
     }
 
     private void Update() {
+        this._active = false;
         if (this.nodes != null && nodes.Count > 0) {
             this.timer += Time.deltaTime;
-            this._active = false;
             foreach (TransitionNode i in this.nodes) {
                 if (i.startTime >= 0 && this.timer >= i.startTime) {
                     bool remove = !i.Update(this.gameObject, this.timer);
@@ -176,7 +176,7 @@ public class Transition : MonoBehaviour {
                             Utils.LogError("remove node:" + i.tag + ": " + this.XMLFile);
                         this.destroyNodes.Add(i);
                     }
-                    this._active = (i != null && !i.finished);
+                    this._active |= (i != null && !i.finished);
                 }
             }
             while (this.destroyNodes.Count > 0) {

@@ -49,12 +49,12 @@ public class Switch : Button {
 
     private void On() {
         this.switchState = SWITCH_STATE.ON;
-        this.OnStateUp();
+        if (!this.disabled) this.OnStateUp();
     }
 
     private void Off() {
         this.switchState = SWITCH_STATE.OFF;
-        this.OnStateUp();
+        if (!this.disabled) this.OnStateUp();
     }
 
     public bool isOn {
