@@ -56,7 +56,7 @@ public class DAT {
         Utils.LogWarning("DAT:LoadAppBundleDAT() filePath:" + filePath + " START");
         WWW www = new WWW(filePath);
         while (!www.isDone) ;
-        Utils.LogWarning("XML:LoadAppBundleXML() filePath:" + filePath + " DONE! Data:" + www.text);
+        Utils.LogWarning("DAT:LoadAppBundleDAT() filePath:" + filePath + " DONE! Data:" + www.text);
         byte[] data = www.bytes;
         www.Dispose();
         System.GC.Collect();

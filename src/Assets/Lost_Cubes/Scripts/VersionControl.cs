@@ -81,13 +81,13 @@ public class VersionControl : MonoBehaviour
             }
             else
             {
-                Utils.LogWarning("ERROR: Zorvex Update - " + www.error);
+                Utils.LogWarning("ERROR: UCM Update - " + www.error);
                 
             }
         }
         else
         {
-            Utils.LogWarning("WARNING: Zorvex Update - Timeout looking up data");
+            Utils.LogWarning("WARNING: UCM Update - Timeout looking up data");
             
         }
         www.Dispose();

@@ -14,7 +14,7 @@ public class PathData
 	{
 		int numPoints = p.Length >> 1;
 
-		_data = ((int)numPoints).ToString() + ":";
+		_data = numPoints.ToString() + ":";
 
 		//
 		// pack points
@@ -92,7 +92,7 @@ public class PathData
 	{
 		int numPoints = points.Count;
 
-		_data = ((int)numPoints).ToString() + ":";
+		_data = numPoints.ToString() + ":";
 
 		//
 		// pack points
@@ -227,15 +227,15 @@ public class BoardHeader
 
 				string[] lines = www.text.Split(new string[] { "\r\n", "\n"}, StringSplitOptions.RemoveEmptyEntries);
 				www.Dispose();
-				List<string> size5BoardFiles = new List<string>();
+				List<string> boardFiles = new List<string>();
 				foreach (var line in lines)
 				{
-					if (line.ToLowerInvariant().Contains(("size_"+(5+i)).ToString()) && line.ToLowerInvariant().Contains(".xml"))
+					if (line.ToLowerInvariant().Contains("size_"+(5+i)) && line.ToLowerInvariant().Contains(".xml"))
 					{
-						size5BoardFiles.Add(line);
+						boardFiles.Add(line);
 					}
 				}
-				typeHeader[i].boardReady = size5BoardFiles.Count;
+				typeHeader[i].boardReady = boardFiles.Count;
 			}
 			else
 			{
@@ -384,7 +384,6 @@ public class BoardDataManager
         {
             boardData.Reset();
             LevelGenerator.BLevel binaryLevel = LevelGenerator.BinaryLoad.ReadLevel(binaryData, boardId);
-            int tryCount = 1;
             while (binaryLevel.Lines.Count > BoardData.MAX_BOARD_PATHS)
             {
                 Utils.LogWarning("Board paths is more than max board paths");
