@@ -36,7 +36,7 @@ public class CubeSchemeManager
         {
             for (int i = 0; i < CubeScheme.CUBE_INFO_COUNT; i++)
             {
-                ELEMENT element = (ELEMENT)(ELEMENT.FIRE + i);
+                ELEMENT element = ELEMENT.FIRE + i;
                 scheme.InitCubeInfo(i, element, element, Random.Range(10, 20));
                 scheme.InitBehavior(i, ANIM_STATE.IDLE, 2000, 3500, 1500, 3000);
                 scheme.InitBehavior(i, ANIM_STATE.ACTIVE, 1000, 2000, 500, 1500);

@@ -15,8 +15,7 @@ public class CubeFxSprite : MonoBehaviour {
     }
     public Color color {
         set {
-            var c = value;
-            sprite.color = c;
+            sprite.color = value;
         }
     }
 }

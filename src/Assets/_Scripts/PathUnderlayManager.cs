@@ -27,17 +27,16 @@ public class PathUnderlayManager : MonoBehaviour {
                 return;
             }
         }
-        Transform t = pathUnderlayPrefab;
         if (pathUnderlayPool == null) {
             pathUnderlayPool = PoolManager.Pools.Create("PathUnderlay");
             pathUnderlayPool.transform.parent = transform;
             pathUnderlayPool.transform.localScale = Vector3.one;
-            PrefabPool prefabPool = new PrefabPool(t);
+            PrefabPool prefabPool = new PrefabPool(pathUnderlayPrefab);
             pathUnderlayPool.CreatePrefabPool(prefabPool);
         }
 
         Vector3 pos = new Vector3(x, y, transform.position.z);
-        Transform underlayTrans = pathUnderlayPool.Spawn(t, pos, t.transform.localRotation);
+        Transform underlayTrans = pathUnderlayPool.Spawn(pathUnderlayPrefab, pos, pathUnderlayPrefab.localRotation);
         underlayTrans.localScale = Vector3.one;
         PathUnderlaySprite pathUnderlaySprite = GetPathUnderlaySprite(underlayTrans);
         pathUnderlaySprite.tileId = tile.id;

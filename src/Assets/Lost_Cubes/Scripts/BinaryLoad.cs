@@ -72,9 +72,9 @@ namespace LevelGenerator
 
 		static Vector2 ConvertByteToPair(byte val)
 		{
-			uint b = (uint)val;
-			uint first = (uint)(b & 0x0F);
-			uint second = (uint)((b & 0xF0) >> 4);
+			uint b = val;
+			uint first = b & 0x0F;
+			uint second = (b & 0xF0) >> 4;
 			return new Vector2(first,second);
 		}
 	}

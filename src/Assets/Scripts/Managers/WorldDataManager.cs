@@ -68,7 +68,7 @@ public class WorldHeader {
 				string[] splitString = wwwLocal.text.Split( new string[] {"\r\n", "\n"}, System.StringSplitOptions.RemoveEmptyEntries);
 				wwwLocal.Dispose();
 				foreach(string line in splitString) {
-					if(line.ToLowerInvariant().Contains(@"\worlddata\".ToString()) && line.ToLowerInvariant().Contains(@".xml")) {
+					if(line.ToLowerInvariant().Contains(@"\worlddata\") && line.ToLowerInvariant().Contains(@".xml")) {
 						worldCount++;
 						Utils.LogWarning("WorldDataManager:ResetToDefault worldCount: "+worldCount);
 					}

@@ -207,7 +207,7 @@ public class TileManager : MonoBehaviour
         float topPosition = Screen.height - (Background.inst.topPane.transform.position.y * aspectRatio);
         Background.inst.transform.position = new Vector3(0, topPosition, Background.inst.transform.position.z);
 
-        float r = (640f) / boardSize;
+        float r = Main.BASE_WIDTH / boardSize;
 
         Vector2 randomPos = new Vector2(
             -Random.Range(0, TILES_MAX - tilesX + 1) * tempCollider.size.x * r,

@@ -88,22 +88,22 @@ public class Direction
 
     public int GetDirectionAsInt()
     {
-        if ((int)HorizontalDirection == 0 && (int)VerticalDirection == 0)
+        if (HorizontalDirection == EHorizontalDirection.None && VerticalDirection == EVerticalDirection.None)
         {
             return 0;
         }
 
-        if ((int)HorizontalDirection == 0 && VerticalDirection == EVerticalDirection.Up)
+        if (HorizontalDirection == EHorizontalDirection.None && VerticalDirection == EVerticalDirection.Up)
         {
             return 1;
         }
 
-        if (HorizontalDirection == EHorizontalDirection.Right && (int)VerticalDirection == 0)
+        if (HorizontalDirection == EHorizontalDirection.Right && VerticalDirection == EVerticalDirection.None)
         {
             return 2;
         }
 
-        if ((int)HorizontalDirection == 0 && VerticalDirection == EVerticalDirection.Down)
+        if (HorizontalDirection == EHorizontalDirection.None && VerticalDirection == EVerticalDirection.Down)
         {
             return 3;
         }
