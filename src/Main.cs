@@ -1345,7 +1345,7 @@ public class Main : MonoBehaviour
 			
 			foreach (Transform tile_t in TileManager.inst.boardTiles) 
 			{
-				TileSprite tile				= TileManager.inst.GetTileSprite(tile_t as Transform);
+				TileSprite tile				= TileManager.inst.GetTileSprite(tile_t);
 				
 				specialHitTest 				= (tile.isKeyNode && isPathDrawing && tile.keyElement != activePath.element) || 
 												(tile.pathSprite != null && activePath != null && tile.element != activePath.element);
@@ -1888,9 +1888,9 @@ public class Main : MonoBehaviour
 			{
 				do 
 				{
-					if ((int)boardType < 9) 
+					if (boardType < BOARD_TYPE.SIZE_14) 
 					{
-						boardType = (BOARD_TYPE)((int)boardType + 1);
+						boardType = boardType + 1;
 					}
 					else 
 					{

@@ -105,7 +105,7 @@ public class PopupManager : MonoBehaviour
 		
 		if(DPI == 0)
 		{
-			DPI = 163;
+			DPI = Device.PPI_IPHONE;
 		}
 		
 		float devicePixelsInInches = Screen.width / DPI;
@@ -638,10 +638,9 @@ public class PopupManager : MonoBehaviour
 		
 		// position popup always at the middle of screen
 		pos.y = Screen.height/2;
-		float tempPos = pos.y;
 		Vector3 camPos = main.camera.transform.position;
 		
-		pos.y = tempPos + camPos.y;
+		pos.y += camPos.y;
 		
 		// offset to the next popup
 		if(popupCount > 0)

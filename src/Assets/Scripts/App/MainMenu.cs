@@ -142,9 +142,9 @@ public class MainMenu : MonoBehaviour {
             yield return 0;
         }
 
-        string asssetName = bundleName;
-        AssetBundleManager.inst.RequestAssetAsync(bundleName, asssetName);
-        while (!AssetBundleManager.inst.IsRequestedAssetReady(bundleName, asssetName)) {
+        string assetName = bundleName;
+        AssetBundleManager.inst.RequestAssetAsync(bundleName, assetName);
+        while (!AssetBundleManager.inst.IsRequestedAssetReady(bundleName, assetName)) {
             yield return 0;
         }
 
@@ -152,7 +152,7 @@ public class MainMenu : MonoBehaviour {
             Loader.inst.Hide();
         }
 
-        welcomeScreen = AssetBundleManager.inst.Instantiate(bundleName, asssetName);
+        welcomeScreen = AssetBundleManager.inst.Instantiate(bundleName, assetName);
         Vector3 pos = welcomeScreen.position;
         pos.x *= Main.APP_SCALE;
         pos.y = Screen.height - 1136 * Main.APP_SCALE / 2;
@@ -1269,15 +1269,15 @@ public class MainMenu : MonoBehaviour {
         pageButtons = new ClickItem[count];
 
 		float buttonScaledScale = ((BoxCollider)Background.inst.pageButtonPrefab.collider).size.x * Main.APP_SCALE;
-		float andSize = buttonScaledScale * 1.5f;
-		float groupSize = buttonScaledScale * pageButtons.Length + andSize * (pageButtons.Length - 1);
+		float gapSize = buttonScaledScale * 1.5f;
+		float groupSize = buttonScaledScale * pageButtons.Length + gapSize * (pageButtons.Length - 1);
 		float buttonsScale = Main.APP_SCALE;
 		if (groupSize > Screen.width * 0.51f) {
 			buttonsScale = Screen.width * 0.51f / groupSize;
 			buttonScaledScale *= buttonsScale;
-			andSize = buttonScaledScale * 1.5f;
+			gapSize = buttonScaledScale * 1.5f;
             buttonsScale *= Main.APP_SCALE;
-            groupSize = buttonScaledScale * pageButtons.Length + andSize * (pageButtons.Length - 1);
+            groupSize = buttonScaledScale * pageButtons.Length + gapSize * (pageButtons.Length - 1);
         }
 
         float posX = (Screen.width - groupSize + buttonScaledScale) * 0.5f;
@@ -1291,7 +1291,7 @@ public class MainMenu : MonoBehaviour {
             pos.y += adjustY;
             pos.z = starPosZ;
             pageButtons[i].transform.position = pos;
-            posX += buttonScaledScale + andSize;
+            posX += buttonScaledScale + gapSize;
         }
 
         pageButtons[crrntPage].Play("down");
@@ -1496,21 +1496,21 @@ public class MainMenu : MonoBehaviour {
         tk2dAnimatedSprite anim;
 
         switch (stars) {
-            case (int)JalmeVia.SerializableData.StoryLevelStarsType.NOT_SOLVED_YET: // unsolved
+            case (int)StoryLevelStarsType.NOT_SOLVED_YET: // unsolved
                 levelButtons[page, id].disabled = !unlocked;
                 break;
-            case (int)JalmeVia.SerializableData.StoryLevelStarsType.BRONZE_STAR: // bronze
-                anim = ((Transform)levelButtons[page, id].transform).gameObject.GetComponent<tk2dAnimatedSprite>();
+            case (int)StoryLevelStarsType.BRONZE_STAR: // bronze
+                anim = levelButtons[page, id].gameObject.GetComponent<tk2dAnimatedSprite>();
                 anim.anim = Background.inst.levelButtonBronzeAnim.GetComponent<tk2dSpriteAnimation>();
                 anim.Play();
                 break;
-            case (int)JalmeVia.SerializableData.StoryLevelStarsType.SILVER_STAR: // silver
-                anim = ((Transform)levelButtons[page, id].transform).gameObject.GetComponent<tk2dAnimatedSprite>();
+            case (int)StoryLevelStarsType.SILVER_STAR: // silver
+                anim = levelButtons[page, id].gameObject.GetComponent<tk2dAnimatedSprite>();
                 anim.anim = Background.inst.levelButtonSilverAnim.GetComponent<tk2dSpriteAnimation>();
                 anim.Play();
                 break;
-            case (int)JalmeVia.SerializableData.StoryLevelStarsType.GOLD_STAR: // gold
-                anim = ((Transform)levelButtons[page, id].transform).gameObject.GetComponent<tk2dAnimatedSprite>();
+            case (int)StoryLevelStarsType.GOLD_STAR: // gold
+                anim = levelButtons[page, id].gameObject.GetComponent<tk2dAnimatedSprite>();
                 anim.anim = Background.inst.levelButtonGoldAnim.GetComponent<tk2dSpriteAnimation>();
                 anim.Play();
                 break;

@@ -279,16 +279,16 @@ public class GUIManager : MonoBehaviour {
 	}
 
 	public bool ProcessInput (bool pressed, bool hold, bool released, Vector2 inputPosition) {
-		bool temp = false;
+		bool handled = false;
 		
 		Ray ray = Main.inst.camera.camera.ScreenPointToRay(new Vector3(inputPosition.x, inputPosition.y, 0));
 		
 		if(main.IsGameState(Main.GS_POPUP) || main.IsGameState(Main.GS_TRANSITION)) {
-			return temp;
+			return handled;
 		}
 		
 		if(main.IsGameState(Main.GS_TUTORIAL) && main.userInfo.tutorialId == 1) {
-			return temp;
+			return handled;
 		}
 		
 		if(buttonHint.ProcessInput(pressed, hold, released, ray)) {
@@ -301,7 +301,7 @@ public class GUIManager : MonoBehaviour {
 						
 						UpdateHintAmountDisplay();
 						
-						temp = true;
+						handled = true;
 
 						buttonHint.Play("play");
 				} else { // no hints, show hint shop
@@ -309,26 +309,26 @@ public class GUIManager : MonoBehaviour {
 				}
 			}
 		} else {
-			temp |= buttonHint.isClickHold;
+			handled |= buttonHint.isClickHold;
 		}
 		
 		if(main.IsGameState(Main.GS_TUTORIAL) && main.userInfo.tutorialId == 2) {
-			return temp;
+			return handled;
 		}
 		
 		if(buttonMenu.ProcessInput(pressed, hold, released, ray)) {
 			main.gameState |= Main.GS_POPUP_MGS_MENU;
 			
-			temp = true;
+			handled = true;
 		} else {
-			temp |= buttonMenu.isClickHold;
+			handled |= buttonMenu.isClickHold;
 		}
 		
 		if(buttonReset.ProcessInput(pressed, hold, released, ray)) {
 			main.gameState &= ~Main.GS_KEEP_PLAY;
 			main.Reset(TileManager.inst.tilesX, false);
 
-			temp = true;
+			handled = true;
 
 			main.OnUserResetBoard();
 
@@ -338,7 +338,7 @@ public class GUIManager : MonoBehaviour {
 				AchievementManager.NotifyStoryLevelReset();
 			}
 		} else {
-			temp |= buttonReset.isClickHold;
+			handled |= buttonReset.isClickHold;
 		}
 		
 		if(buttonSkip != null) {
@@ -346,11 +346,11 @@ public class GUIManager : MonoBehaviour {
 				main.gameState &= ~Main.GS_KEEP_PLAY;
 				Background.inst.StartSceneTransition();
 			} else {
-				temp |= buttonSkip.isClickHold;			
+				handled |= buttonSkip.isClickHold;			
 			}
 		}
 		
-		return temp;
+		return handled;
 	}
 
 	public void NotifyHintProcessingEnded() {

@@ -21,7 +21,7 @@ public class Loader : MonoBehaviour {
 	{
 		barProgress = BAR_MIN_WIDTH;
 		inst = this;
-		float scale = Screen.width / 640f;// fit width
+		float scale = Screen.width / Main.BASE_WIDTH;// fit width
 		Vector3 scale2d = background.localScale;
 		scale2d.x *= scale;
 		scale2d.y *= scale;
