@@ -355,7 +355,7 @@ public class AchievementManager
 
 		int replayCount = (int)(achievementReplay & STORY_REPLAY_COUNT_MASK);
 		if( replayCount > 0 ) {
-			Main.inst.userInfo.achievementReplay = _DictionaryAmountTest((uint)achievementReplay, replayCount, replaySameBoardTest, achievementReplayName);
+			Main.inst.userInfo.achievementReplay = _DictionaryAmountTest(achievementReplay, replayCount, replaySameBoardTest, achievementReplayName);
 		}
 
 		UserInfoManager.Save();

@@ -35,7 +35,7 @@ public class DefaultAd : MonoBehaviour {
         advertisementObject.transform.parent = advertisementPrefab;
         advertisementObject.transform.localScale = new Vector3( Main.APP_SCALE,  Main.APP_SCALE, 1);
 
-        clickAd = advertisementObject.gameObject.GetComponent<ClickItem>();
+        clickAd = advertisementObject.GetComponent<ClickItem>();
     }
     public void RemoveAd()
     {

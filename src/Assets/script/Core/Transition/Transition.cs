@@ -31,11 +31,11 @@ public class Transition : MonoBehaviour {
         if (this.XMLFile != string.Empty) {
             this.xmlElement = XML.LoadAppBundleXmlElement(this.XMLFile);
             if (this.xmlElement != null) {
-                XmlNodeList l = this.xmlElement.GetElementsByTagName("TransitionNode");
-                if (l.Count > 0) {
-                    foreach (XmlNode i in l) {
-                        XmlNode tag = i.Attributes.GetNamedItem("tag");
-                        this.ParseXmlTransitionNode(i.ChildNodes, (tag != null) 
+                XmlNodeList transitionNodes = this.xmlElement.GetElementsByTagName("TransitionNode");
+                if (transitionNodes.Count > 0) {
+                    foreach (XmlNode xmlNode in transitionNodes) {
+                        XmlNode tag = xmlNode.Attributes.GetNamedItem("tag");
+                        this.ParseXmlTransitionNode(xmlNode.ChildNodes, (tag != null) 
                             ? tag.Value 
                             : string.Empty);
                     }
@@ -43,12 +43,12 @@ public class Transition : MonoBehaviour {
             }
         }
         if (this.nodes != null) {
-            foreach (TransitionNode d in this.nodes) {
-                d.Init(this.gameObject, this.owner, this.nodes, this.XMLFile);
+            foreach (TransitionNode node in this.nodes) {
+                node.Init(this.gameObject, this.owner, this.nodes, this.XMLFile);
             }
-            foreach (TransitionNode c in this.nodes) {
-                if (c.duration == 0) {
-                    c.Update(this.gameObject, this.timer);
+            foreach (TransitionNode node in this.nodes) {
+                if (node.duration == 0) {
+                    node.Update(this.gameObject, this.timer);
                 }
             }
         }
@@ -67,20 +67,20 @@ public class Transition : MonoBehaviour {
     /// </param>
     private void ParseXmlTransitionNode(XmlNodeList nodeList, string tag) {
         TransitionNode node = this.AddNode(tag);
-        foreach (XmlNode i in nodeList) {
-            if (i.Name != "clone") {
-                node.ParseXmlNode(i, this.XMLFile);
+        foreach (XmlNode xmlNode in nodeList) {
+            if (xmlNode.Name != "clone") {
+                node.ParseXmlNode(xmlNode, this.XMLFile);
             } else {
                 bool isCloned = false;
-                foreach (TransitionNode i2 in this.nodes) {
-                    if (i2.tag == i.InnerText) {
-                        node.Clone(i2);
+                foreach (TransitionNode source in this.nodes) {
+                    if (source.tag == xmlNode.InnerText) {
+                        node.Clone(source);
                         isCloned = true;
                         break;
                     }
                 }
                 if (!isCloned) {
-                    Utils.LogError("TransitionNode cloning failed: tag name not found:" + i.InnerText + ": " + this.XMLFile);
+                    Utils.LogError("TransitionNode cloning failed: tag name not found:" + xmlNode.InnerText + ": " + this.XMLFile);
                 }
             }
         }
@@ -105,9 +105,9 @@ public class Transition : MonoBehaviour {
 
     public void ActivateNode(string tag) {
         if (this.nodes != null) {
-            foreach (TransitionNode i in this.nodes) {
-                if (i.tag == tag) {
-                    i.Reset(this.gameObject, this.timer);
+            foreach (TransitionNode node in this.nodes) {
+                if (node.tag == tag) {
+                    node.Reset(this.gameObject, this.timer);
                     break;
                 }
             }
@@ -116,9 +116,9 @@ public class Transition : MonoBehaviour {
 
     public void DeactivateNode(string tag) {
         if (this.nodes != null) {
-            foreach (TransitionNode i in this.nodes) {
-                if (i.tag == tag) {
-                    i.Stop();
+            foreach (TransitionNode node in this.nodes) {
+                if (node.tag == tag) {
+                    node.Stop();
                     break;
                 }
             }
@@ -127,17 +127,17 @@ public class Transition : MonoBehaviour {
 
     public void DeactivateAllNodes() {
         if (this.nodes != null) {
-            foreach (TransitionNode i in this.nodes) {
-                i.Stop();
+            foreach (TransitionNode node in this.nodes) {
+                node.Stop();
             }
         }
     }
 
     public bool IsNodeActive(string tag) {
         if (this.nodes != null) {
-            foreach (TransitionNode i in this.nodes) {
-                if (i.tag == tag) {
-                    return i.active;
+            foreach (TransitionNode node in this.nodes) {
+                if (node.tag == tag) {
+                    return node.active;
                 }
             }
         }
@@ -146,9 +146,9 @@ public class Transition : MonoBehaviour {
 
     public TransitionNode GetNode(string tag) {
         if (this.nodes != null) {
-            foreach (TransitionNode i in this.nodes) {
-                if (i.tag == tag) {
-                    return i;
+            foreach (TransitionNode node in this.nodes) {
+                if (node.tag == tag) {
+                    return node;
                 }
             }
         }
@@ -168,15 +168,15 @@ public class Transition : MonoBehaviour {
         this._active = false;
         if (this.nodes != null && nodes.Count > 0) {
             this.timer += Time.deltaTime;
-            foreach (TransitionNode i in this.nodes) {
-                if (i.startTime >= 0 && this.timer >= i.startTime) {
-                    bool remove = !i.Update(this.gameObject, this.timer);
+            foreach (TransitionNode node in this.nodes) {
+                if (node.startTime >= 0 && this.timer >= node.startTime) {
+                    bool remove = !node.Update(this.gameObject, this.timer);
                     if (remove) {
-                        if (i.debug)
-                            Utils.LogError("remove node:" + i.tag + ": " + this.XMLFile);
-                        this.destroyNodes.Add(i);
+                        if (node.debug)
+                            Utils.LogError("remove node:" + node.tag + ": " + this.XMLFile);
+                        this.destroyNodes.Add(node);
                     }
-                    this._active |= (i != null && !i.finished);
+                    this._active |= (node != null && !node.finished);
                 }
             }
             while (this.destroyNodes.Count > 0) {

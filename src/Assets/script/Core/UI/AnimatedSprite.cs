@@ -15,7 +15,7 @@ public class AnimatedSprite : MonoBehaviour {
     public virtual void Init() {
         if (this.initialized)
             return ;
-        this.sprite = (tk2dAnimatedSprite) this.GetComponent<tk2dAnimatedSprite>();
+        this.sprite = this.GetComponent<tk2dAnimatedSprite>();
         if (this.sprite == null)
             return ;
         this.targetAlpha = this.startAlpha = this.sprite.color.a;
@@ -39,7 +39,7 @@ public class AnimatedSprite : MonoBehaviour {
 
     public tk2dSpriteAnimation anim {
         get {
-            return (tk2dSpriteAnimation) this.sprite.anim;
+            return this.sprite.anim;
         }
         set {
             this.sprite.anim = value;
@@ -48,7 +48,7 @@ public class AnimatedSprite : MonoBehaviour {
 
     public Color color {
         get {
-            return (Color) this.sprite.color;
+            return this.sprite.color;
         }
         set {
             this.sprite.color = value;

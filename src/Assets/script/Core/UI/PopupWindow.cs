@@ -10,7 +10,7 @@ public class PopupWindow : MonoBehaviour {
 
     public Vector3 position {
         get {
-            return (Vector3) base.transform.position;
+            return base.transform.position;
         }
         set {
             base.transform.position = new Vector3(
@@ -22,7 +22,7 @@ public class PopupWindow : MonoBehaviour {
 
     public Vector2 dimensions {
         get {
-            return (Vector2) this.sprite.dimensions;
+            return this.sprite.dimensions;
         }
         set {
             this.sprite.dimensions = value * Main.APP_SCALE;

@@ -15,7 +15,7 @@ public class Sprite : MonoBehaviour {
     public virtual void Init() {
         if (this.initialized)
             return ;
-        this.sprite = (tk2dSprite) this.GetComponent<tk2dSprite>();
+        this.sprite = this.GetComponent<tk2dSprite>();
         if (this.sprite == null) {
             Utils.LogWarning("Invalid Sprite gameObject..." + this.gameObject.name);
             return ;
@@ -26,7 +26,7 @@ public class Sprite : MonoBehaviour {
 
     public Color color {
         get {
-            return (Color) this.sprite.color;
+            return this.sprite.color;
         }
         set {
             this.sprite.color = value;

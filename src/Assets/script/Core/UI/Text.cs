@@ -15,7 +15,7 @@ public class Text : MonoBehaviour {
     public virtual void Init() {
         if (this.initialized)
             return ;
-        this.mesh = (tk2dTextMesh) this.GetComponent<tk2dTextMesh>();
+        this.mesh = this.GetComponent<tk2dTextMesh>();
         if (this.mesh == null) {
             Utils.LogWarning("Invalid Text gameObject..." + this.gameObject.name);
             return ;
@@ -26,7 +26,7 @@ public class Text : MonoBehaviour {
 
     public string text {
         get {
-            return (string) this.mesh.text;
+            return this.mesh.text;
         }
         set {
             this.mesh.text = value;
@@ -36,7 +36,7 @@ public class Text : MonoBehaviour {
 
     public Color color {
         get {
-            return (Color) this.mesh.color;
+            return this.mesh.color;
         }
         set {
             this.mesh.color = value;
