@@ -593,7 +593,7 @@ public class PopupManager : MonoBehaviour
 				pos.y += Screen.height * 0.5f;
 				pos.z += 0.305f;
 				
-				float scale = DPI * 1.5f/326f;
+				float scale = DPI * 1.5f/Device.BASE_PPI;
 				
 				miniLoader = ((Transform)Object.Instantiate(miniLoaderPrefab, pos, Quaternion.identity)).gameObject.GetComponent<Sprite>();	
 				miniLoader.Init();
@@ -706,7 +706,7 @@ public class PopupManager : MonoBehaviour
 		
 		if(prefab == null)
 		{
-			popupWindow[popupCount] = ((Transform)AssetBundleManager.inst.Instantiate(bundleName, assetName, true)).gameObject.GetComponent<PopupWindow>();
+			popupWindow[popupCount] = AssetBundleManager.inst.Instantiate(bundleName, assetName, true).gameObject.GetComponent<PopupWindow>();
 		}
 		else
 		{
@@ -982,11 +982,6 @@ public class PopupManager : MonoBehaviour
 	
 	private void SpawnPopupResetUserData()
 	{
-		string[] EtceteraButtons = {
-						"OK", 
-						"Cancel"
-						};
-		
 		Utils.LogWarning ("PopupManager.SpawnPopupResetUserData");
 		EtceteraAndroidManager.alertButtonClickedEvent += onEtceteraOkCancelPressed;
 		EtceteraAndroid.showAlert("Confirm User Data Deletion", "Are you sure you want to\ndelete all stars and\nscores earned in the game?\n(Purchases are not affected)", "OK", "Cancel");
@@ -1009,11 +1004,6 @@ public class PopupManager : MonoBehaviour
 	
 	private void SpawnPopupEULA()
 	{
-		string[] EtceteraButtons = {
-						"OK", 
-						"Cancel"
-						};
-		
 		EtceteraAndroidManager.alertButtonClickedEvent += onEtceteraOkCancelPressed;
 		EtceteraAndroid.showAlert("End User Agreement", "Do you want to read the\nEnd User Agreement?", "OK", "Cancel");
 		
@@ -1028,11 +1018,6 @@ public class PopupManager : MonoBehaviour
 	
 	private void SpawnPopupPrivacy()
 	{
-		string[] EtceteraButtons = {
-						"OK", 
-						"Cancel"
-						};
-		
 		EtceteraAndroidManager.alertButtonClickedEvent += onEtceteraOkCancelPressed;
 		EtceteraAndroid.showAlert("Policy", "Do you want to read the\nPrivacy Policy?", "OK", "Cancel");
 		
@@ -1123,10 +1108,6 @@ public class PopupManager : MonoBehaviour
 	
 	public void SpawnPopupMessage(string msg, bool endServerWhenOk)
 	{
-		string[] EtceteraButtons = {
-						"OK"
-						};
-		
 		EtceteraAndroidManager.alertButtonClickedEvent += onEtceteraOkCancelPressed;
 		EtceteraAndroid.showAlert(string.Empty, msg, "OK");
 		
@@ -1140,20 +1121,11 @@ public class PopupManager : MonoBehaviour
 	
 	public void SpawnYesNoPopup(string msg)
 	{
-		string[] EtceteraButtons = {
-						"OK", 
-						"Cancel"
-						};
 		EtceteraAndroid.showAlert(string.Empty, msg, "OK", "Cancel");
 	}
 	
 	public void SpawnPopupReview()
 	{
-		string[] EtceteraButtons = {
-						"OK", 
-						"Cancel"
-						};
-		
 		EtceteraAndroidManager.alertButtonClickedEvent += onEtceteraOkCancelPressed;
 		EtceteraAndroid.showAlert("Enjoy our game?", "Give Lost Cubes a\nreview and receive\nx5 hints", "OK", "Cancel");
 		
@@ -2393,7 +2365,7 @@ public class PopupManager : MonoBehaviour
 		Ray ray = new Ray();
 		bool used = false;
 		
-		ray = ((Camera)main.camera.camera).ScreenPointToRay (new Vector3(inputPosition.x , inputPosition.y, 0));
+		ray = main.camera.camera.ScreenPointToRay (new Vector3(inputPosition.x , inputPosition.y, 0));
 		
 		if( buttonOk != null || buttonCancel != null )
 		{

@@ -1714,8 +1714,7 @@ public class MainMenu : MonoBehaviour {
 			
                 if (TwitterAndroid.isLoggedIn()) {
                     buttonTwitter.isOn = true;
-                    string[] buttons = new string[] { "OK" };
-                    EtceteraAndroid.showAlert(string.Empty, "You are already logged in as a Twitter user", buttons[0]);
+                    EtceteraAndroid.showAlert(string.Empty, "You are already logged in as a Twitter user", "OK");
                 } else {
 					TwitterUtility.login();
                     buttonTwitter.isOn = false;
