@@ -200,11 +200,11 @@ public class TileManager : MonoBehaviour
 
         //reset the board to fit our grid
         float boardSize = position.x;
-        float aspectRatio = Main.APP_SCALE;
+        float appScale = Main.APP_SCALE;
         float targetPPI = 0.787402f * Device.screenPPI;
         DrawIndicator.inst.Scale = targetPPI / 256f;
 
-        float topPosition = Screen.height - (Background.inst.topPane.transform.position.y * aspectRatio);
+        float topPosition = Screen.height - (Background.inst.topPane.transform.position.y * appScale);
         Background.inst.transform.position = new Vector3(0, topPosition, Background.inst.transform.position.z);
 
         float r = Main.BASE_WIDTH / boardSize;
@@ -216,16 +216,16 @@ public class TileManager : MonoBehaviour
         BoardManager.inst.transform.position = new Vector3(randomPos.x, BoardManager.inst.transform.position.y + randomPos.y, BoardManager.inst.transform.position.z);
         BoardManager.inst.transform.localScale = new Vector3(r, r, 1);
 
-        r = r * aspectRatio;
+        r = r * appScale;
         transform.root.localScale = new Vector3(r, r, 1);
         float boardPixelSize = boardSize * r;
-        float hiddenBoardSize = (Screen.height - boardSize * r) - 95f * aspectRatio;
-        float desiredBoardCenter = (20 * aspectRatio + Screen.height - boardPixelSize) * 0.5f;
+        float hiddenBoardSize = (Screen.height - boardSize * r) - 95f * appScale;
+        float desiredBoardCenter = (20 * appScale + Screen.height - boardPixelSize) * 0.5f;
         Main.inst.camera.transform.position = new Vector3(0, -desiredBoardCenter, Main.inst.camera.transform.position.z);
-        BoardManager.inst.transform.position = new Vector3(BoardManager.inst.transform.position.x, BoardManager.inst.transform.position.y + ((desiredBoardCenter - hiddenBoardSize) * (1f / aspectRatio)), BoardManager.inst.transform.position.z);
+        BoardManager.inst.transform.position = new Vector3(BoardManager.inst.transform.position.x, BoardManager.inst.transform.position.y + ((desiredBoardCenter - hiddenBoardSize) * (1f / appScale)), BoardManager.inst.transform.position.z);
 
-        Background.inst.transform.localScale = new Vector3(aspectRatio, aspectRatio, 1);
-        Background.inst.SetBoardMaskTopY(Screen.height + (218) * aspectRatio - (Screen.height - boardPixelSize));
+        Background.inst.transform.localScale = new Vector3(appScale, appScale, 1);
+        Background.inst.SetBoardMaskTopY(Screen.height + (218) * appScale - (Screen.height - boardPixelSize));
 
         //initialise all sprites in our grid
         TileSprite sprite;
