@@ -66,7 +66,7 @@ public class GameConfig
         boosterPackInfo[3].adRemove = false;
         boosterPackInfo[4].id = "com.example.lostcubes.HintUnlimit";
         boosterPackInfo[4].description = "";
-        boosterPackInfo[4].hintCount = UserInfo.UNLIMITED_HINT;
+        boosterPackInfo[4].hintCount = -666;
         boosterPackInfo[4].price = 99.99f;
         boosterPackInfo[4].icon = BoosterPackInfo.ICON_HINT;
         boosterPackInfo[4].adRemove = false;
